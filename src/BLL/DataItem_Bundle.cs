@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Ellanex.DataStructure;
+using Skywave.DataStructure;
 using UnityEngine;
 
 namespace BLL
@@ -52,7 +52,7 @@ namespace BLL
         /// A single static slot is shared by all instances, so only one non-resource bundle is held
         /// in memory at a time. Data1 holds the bundle Id and Data2 holds the AssetBundle.
         /// </summary>
-        private static Ellanex.DataStructure.Pair<Int32, AssetBundle> _AssetBundle = null;
+        private static Skywave.DataStructure.Pair<Int32, AssetBundle> _AssetBundle = null;
         private static List<Int32> _IsInResources_List = null;
         private Boolean _IsInResources()
         {

@@ -554,9 +554,9 @@ namespace BLL
                         int bundles_Thumbs_Completed = 0;
                         foreach (var feBundle in bundles_New)
                         {
-                            if (overwrite || !PathManager.File_Bundle_Exists(feBundle, PathManagerUrls.Bundles_Thumb))
+                            if (overwrite || !PathManager.File_Bundle_Exists(feBundle, (int)PathManagerUrls.Bundles_Thumb))
                             {
-                                LogManager.Log("BLL.DataManager -> Bundles_UpdateFromServer: Thumb Start: " + PathManager.GetUrl_Bundle(feBundle, PathManagerUrls.Bundles_Thumb));
+                                LogManager.Log("BLL.DataManager -> Bundles_UpdateFromServer: Thumb Start: " + PathManager.GetUrl_Bundle(feBundle, (int)PathManagerUrls.Bundles_Thumb));
                                 HttpWebRequestHelper httpRequestHelperThumb = new HttpWebRequestHelper();
                                 httpRequestHelperThumb.Download_Completed += (s2, e2) =>
                                 {
@@ -564,7 +564,7 @@ namespace BLL
                                     if (e2.IsSuccess)
                                     {
                                         MemoryStream unityBundle = e2.DownloadedData as MemoryStream;
-                                        using (BinaryWriter b = new BinaryWriter(PathManager.File_Bundle_GetStream(feBundle, PathManagerUrls.Bundles_Thumb, false)))
+                                        using (BinaryWriter b = new BinaryWriter(PathManager.File_Bundle_GetStream(feBundle, (int)PathManagerUrls.Bundles_Thumb, false)))
                                         {
                                             byte[] bytes = unityBundle.ToArray();
                                             b.Write(bytes, 0, bytes.Length);
@@ -582,7 +582,7 @@ namespace BLL
                                         LogManager.Log("BLL.DataManager -> Bundles_UpdateFromServer: Completed " + bundles_Thumbs_Completed);
                                     }
                                 };
-                                httpRequestHelperThumb.Download<MemoryStream>(PathManager.GetUrl_Bundle(feBundle, PathManagerUrls.Bundles_Thumb), 1, null);
+                                httpRequestHelperThumb.Download<MemoryStream>(PathManager.GetUrl_Bundle(feBundle, (int)PathManagerUrls.Bundles_Thumb), 1, null);
                             }
                             else
                             {

@@ -1,10 +1,8 @@
 using YourBand.Shared;
 using UnityEngine;
 using Shared;
-using RestSharp;
 using BLL.ServiceAPI;
 using BLL.ServiceData;
-using Skywave.Shared;
 using Skywave.DataStructure;
 using Skywave.Linq;
 

@@ -216,7 +216,7 @@ namespace BLL
 		/// </summary>
 		public static string GetUrl(PathManagerUrls url)
 		{
-			string strHost = "http://downloads.example";
+			string strHost = System.Environment.GetEnvironmentVariable("GAME_DOWNLOADS_URL") ?? "http://downloads.example";
 
 			string path = string.Format("{0}/YourBand/", strHost);
 

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Menu = Solution_ArtApp.Menu;
-using Shared = Solution_ArtApp.Libraries_Shared.SharedLibrary_Shared;
-using BLL = Solution_ArtApp.Libraries_ProjectsValdeNia.BLL;
 
 namespace Devices{
     public class Guitar : Shared.BaseDevice {

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using BLL;
 using Shared;
-using Skywave.MathSpecific;
 using System.Xml.Linq;
 using Skywave;
 using UnityEngine.UI;

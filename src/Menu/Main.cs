@@ -1,7 +1,5 @@
 using Skywave.Linq;
 using Skywave.Net;
-using Skywave.Unity.Audio;
-using Stores;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,7 +22,7 @@ namespace Menu
         public GameObject HowTo_Elements_Arraow;
 
         public GoogleAnalyticsV3 GA { get; private set; }
-        public static BLL.DataItem_Bundle Bundle { get; private set; }
+        public static BLL.DataItem_Bundle Bundle { get; set; }
         public static int Bundle_DeviceId { get; private set; }
 
         #endregion
@@ -77,7 +75,7 @@ namespace Menu
 
                 this._Texture_Back = Resources.Load<Texture>(@"Textures/back-icon");
 
-                this.ServiceClient = new WebApiClient(@"http://webapi.example/",
+                this.ServiceClient = new WebApiClient(Environment.GetEnvironmentVariable("GAME_WEBAPI_URL") ?? @"http://webapi.example/",
                     obj => YourBand.Shared.Constants.Json_SerializeObject(obj, false),
                     (json, dataType) => YourBand.Shared.Constants.Json_DeserializeObject(json, dataType));
 

@@ -7,10 +7,6 @@ using System.Linq;
 using UnityEngine;
 using Shared;
 using BLL;
-using Skywave.Unity;
-using Skywave.NetworkComm;
-using Sockets.Plugin.Udp;
-using Stores;
 using UnityEngine.UI;
 
 #endregion

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using BLL;
 using Shared;
+using Skywave.Linq;
 using UnityEngine;
 
 namespace Menu
@@ -31,7 +32,7 @@ namespace Menu
 		Texture tab_On;
         Texture tab_Off;
         Texture _Texture_MusicLine;
-		ServiceAPI.RegisterOrUpdate_Arg _LoggedIn_User; 
+		BLL.ServiceAPI.RegisterOrUpdate_Arg _LoggedIn_User; 
 		public override void Start ()
 		{
 			base.Start ();
@@ -210,7 +211,7 @@ namespace Menu
 		
 		public override void Back_Action ()
 		{
-			if(Data.BackScene == Leaderboard_BackScene.Song_result)
+			if(Data.BackScene == Scene_From.Menu_Result)
 			{
 				// Returning to the song result first selects the bundle of the last played song,
 				// because Menu_Devices works from Main.Bundle.

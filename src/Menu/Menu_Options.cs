@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using BLL;
 using Shared;
+using WebUrls = YourBand.Shared.WebUrls;
 
 namespace Menu
 {

@@ -102,7 +102,7 @@ namespace Menu
             // single
             if (GUI.Button(new Rect(1250 * YourBand.Shared.Constants.Scale.x, 620 * YourBand.Shared.Constants.Scale.y, 150 * YourBand.Shared.Constants.Scale.x, 425 * YourBand.Shared.Constants.Scale.y), string.Empty, gui_skin.button))
             {
-                Main.GamePlayMode = Multiplayer.Logic.Enums.GamePlayModes.Single;
+                Main.GamePlayMode = GamePlayModes.Single;
                 Main.Instance.Load(new Menu_SelectSong());
             }
             // multi title
@@ -121,13 +121,13 @@ namespace Menu
                     // multi server
                     if (GUI.Button(new Rect(510 * YourBand.Shared.Constants.Scale.x, 480 * YourBand.Shared.Constants.Scale.y, 340 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_PlayMode_Host), gui_skin.button))
                     {
-                        Main.GamePlayMode = Multiplayer.Logic.Enums.GamePlayModes.Multiplayer_Shared_Server;
+                        Main.GamePlayMode = GamePlayModes.Multiplayer_Shared_Server;
                         Main.Instance.Load(new Menu_SelectSong());
                     }
                     // multi client
                     if (GUI.Button(new Rect(1020 * YourBand.Shared.Constants.Scale.x, 480 * YourBand.Shared.Constants.Scale.y, 340 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_PlayMode_Client), gui_skin.button))
                     {
-                        Main.GamePlayMode = Multiplayer.Logic.Enums.GamePlayModes.Multiplayer_Shared_Client;
+                        Main.GamePlayMode = GamePlayModes.Multiplayer_Shared_Client;
                         Main.Instance.Load(new Menu_SelectSong());
                     }
                 }

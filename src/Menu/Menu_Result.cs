@@ -207,7 +207,7 @@ namespace Menu
 										Text = band_name,
 										Value = this.BandResult.PlayerResults.Select(a1 => a1.BundleResult.Score).Sum(),
 										BundleId = bundleId,
-										PlayedDevices = this.BandResult.PlayerResults.Select(a1 => new ServiceData.LeaderboardItem_PlayedDevice
+										PlayedDevices = this.BandResult.PlayerResults.Select(a1 => new BLL.ServiceData.LeaderboardItem_PlayedDevice
 										{
 											DeviceId = a1.BundleResult.DeviceId,
 											User_Text = a1.UserText

@@ -1,5 +1,4 @@
 using BLL;
-using Main_;
 using Shared;
 using UnityEngine;
 

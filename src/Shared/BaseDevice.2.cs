@@ -7,15 +7,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Net.Sockets;
 using YourBand.Shared;
-using RestSharp;
-using Stores;
-using UnityEngine.SocialPlatforms;
 using Sockets.Plugin;
 using Sockets.Plugin.Abstractions;
 using Skywave.DataStructure;
 
 #if UNITY_ANDROID
-using Sockets.Plugin.Unity;
 #else
 using Sockets.Plugin;
 #endif
@@ -132,7 +128,7 @@ namespace Shared
 
                 _Scene_DeviceData = _Devices_Data.FirstOrDefault(a1 => a1.Device_Id == Setting_DeviceId);
 
-                if (_Scene_DeviceData.Device.DeviceDevId == (int)DeviceDevIds.guitar || _Scene_DeviceData.Device.DeviceDevId == (int)DeviceDevIds.GuitarBass)
+                if (_Scene_DeviceData.Device.DeviceDevId == (int)DeviceDevIds.Guitar_Acoustic || _Scene_DeviceData.Device.DeviceDevId == (int)DeviceDevIds.Guitar_Electric)
                 {
                     foreach (NoteDescriptor n in _Device_Music_Descriptor.Notes.Where(a1 => a1.Chord == null).ToList())
                     {
@@ -188,7 +184,7 @@ namespace Shared
                 _StartUp_Counter_Show = new bool[3];
 
                 _Play_Ended = false;
-                _Net_Result_State = Net_Result_States.NotStarted;
+                _Net_Result_State = Net_Result_States.NotSend;
                 _Play_IsStarted = false;
 
                 _TimePassed_FromZero = 0.0f;

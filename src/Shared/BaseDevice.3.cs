@@ -331,17 +331,7 @@ namespace Shared
                                 });
                             };
 
-                            _Loading.Wait_Windows_Do = () =>
-                            {
-
-                                _Net_Server_PlayerDatas_Actions(data =>
-                                {
-                                    foreach (var item in data)
-                                    {
-                                        item.TCP_Packets_UseWithLock(_Net_Socket_TCP_Packets_UseWithLock_Body, _Net_Socket_TCP_Packets_UseWithLock_Final_Action_Server, data);
-                                    }
-                                });
-                            };
+                            _Loading.Wait_Windows_Do = Server_PlayerDatas_Draw;
 
                         }
                         else
@@ -875,9 +865,10 @@ namespace Shared
                                     {
                                         _device_menu.AudioSource.volume = 0;
 
-                                        this.Menubar.gameObject.SetActive(false);
+                                        this.MenuBar.gameObject.SetActive(false);
                                     }
                                 };
+                                _Loading.Wait_Action_Update += Result_ServerResponded_Handler(bandResult_Local);
                             }
                             else
                             {
@@ -894,7 +885,6 @@ namespace Shared
                                 {
 
                                     this._Net_Result_State = Net_Result_States.ServerResponded;
-                                    this.Get_Bundle_Score = 0;
                                 };
                             }
                         }

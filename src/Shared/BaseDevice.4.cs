@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Skywave.Unity;
 using System.Linq;
 using BLL;
 using BLL.Network;
 using UnityEngine.SceneManagement;
 using Skywave.DataStructure;
-using RestSharp;
-using Shared.BLL;
-using Skywave.Unity.Android.SMS;
-using Skywave.Unity.Android.IAP;
-using Skywave.Unity.Android.IAP.Google;
 
 namespace Shared
 {

@@ -1,24 +1,17 @@
 using BLL;
 using BLL.Network;
 using Menu;
-using Sirenix.OdinInspector;
 using Skywave.DataStructure;
-using SREngine.BLL.BLL.Kockout;
 using Sockets.Plugin.Abstractions;
-using Stores;
-using Stores.Controllers;
 using YourBand.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Lean.Touch;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityThread = UnityThreading.Thread;
-using TCPTracer = Skywave.UnityTracer.TCPTracer;
 
 namespace Shared
 {
@@ -633,7 +626,7 @@ namespace Shared
         /// says it must be called under the player-data lock. Server handlers only get players that
         /// already have a device assigned.
         /// </summary>
-        private void _Net_Socket_TCP_Packets_UseWithLock_Body(BLL.Network.PlayerData player, Queue<Packet> player_Packets, List<BLL.Network.PlayerData> players_All)
+        private void _Net_Socket_TCP_Packets_UseWithLock_Body(PlayerData player, Queue<Packet> player_Packets, List<PlayerData> players_All)
         {
             
             while (player_Packets.Count > 0)
@@ -726,7 +719,7 @@ namespace Shared
         {
             _Net_Server_PlayerDatas_Actions(data =>
             {
-                var player = new BLL.Network.PlayerData(_Time_time)
+                var player = new PlayerData(_Time_time)
                 {
                     IsServer = false,
                     State = BLL.Network.PlayerDataStates.NotInitialized
@@ -737,7 +730,7 @@ namespace Shared
                 data.Add(player);
             });
         }
-        private void _Net_Server_PlayerDatas_Actions(Action<List<BLL.Network.PlayerData>> actions)
+        private void _Net_Server_PlayerDatas_Actions(Action<List<PlayerData>> actions)
         {
             lock (_Net_Server_PlayerDatas_Lock)
             {

@@ -1,6 +1,7 @@
 using BLL;
 using BLL.Network;
 
+using Skywave;
 using Skywave.DataStructure;
 
 using Sockets.Plugin;
@@ -102,7 +103,7 @@ namespace Shared
                     if (qData1.IsServer)
                         RPC_Client_ResultTaken();
                     else
-                        qData1.TCP_Packet_Send<string>(PacketCommands.ByServer_ResultTaken, string.Empty);
+                        qData1.TCP_Packet_Send(PacketCommands.ByServer_ResultTaken, string.Empty);
                 }
 
                 LogManager.Log(string.Format("RPC_Server_TakeResult:\n{0}", "RPC RPC_Client_ResultTaken OK"));
@@ -158,7 +159,7 @@ namespace Shared
                             _Net_Server_MyBandResult = bandR_New;
                         else
                         {
-                            nData.TCP_Packet_Send<BandResult>(PacketCommands.ByServer_TakeBandResult, bandR_New);
+                            nData.TCP_Packet_Send(PacketCommands.ByServer_TakeBandResult, bandR_New);
                             nData.BandResult_SentTo = true;
                         }
                     }

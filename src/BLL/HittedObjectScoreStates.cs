@@ -1,0 +1,11 @@
+namespace BLL
+{
+	public enum HittedObjectScoreStates
+	{
+		Unknown,
+		Incorrect,
+		Incorrect_Maybe,
+		Missed,
+		Correct,
+	}
+}

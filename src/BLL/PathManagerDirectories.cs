@@ -1,0 +1,7 @@
+namespace BLL
+{
+	public enum PathManagerDirectories
+	{
+		Data,
+	}
+}

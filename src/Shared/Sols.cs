@@ -1,0 +1,13 @@
+namespace Shared
+{
+    /// <summary>
+    /// The medal of a correct hit, by its raw score.
+    /// </summary>
+    public enum Sols
+    {
+        Gold,
+        Silver,
+        Bronze,
+        Green,
+    }
+}
