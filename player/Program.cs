@@ -65,9 +65,9 @@ namespace Player
             switch (words[0])
             {
                 case "click":
-                    if (words[1].StartsWith("#"))
+                    if (words[1].StartsWith("#") || words[1].StartsWith("\""))
                     {
-                        var c = Control(words[1]);
+                        var c = words[1].StartsWith("#") ? ControlAt(words[1]) : ControlWith(rest.Trim('"'));
                         EngineHost.Click(c.Rect.x + c.Rect.width / 2, c.Rect.y + c.Rect.height / 2);
                     }
                     else EngineHost.Click(Float(words[1]), Float(words[2]));
@@ -123,11 +123,17 @@ namespace Player
 
         static int Index(string word) => int.Parse(word.TrimStart('#'));
 
-        static GuiControl Control(string word)
+        static GuiControl ControlAt(string word)
         {
             int i = Index(word);
             if (i < 0 || i >= EngineHost.Controls.Count) throw new ArgumentException("no control " + word);
             return EngineHost.Controls[i];
+        }
+
+        /// <summary>The first shown control of the last frame with this text.</summary>
+        static GuiControl ControlWith(string text)
+        {
+            return EngineHost.Controls.FirstOrDefault(c => !c.Clipped && c.Text == text) ?? throw new ArgumentException("no control \"" + text + "\"");
         }
 
         static float Float(string s) => float.Parse(s, CultureInfo.InvariantCulture);
