@@ -19,6 +19,11 @@ namespace Player
             { "Menu_Main", Menu_Main },
         };
 
+        static SceneBuilder()
+        {
+            Devices(_Scenes);
+        }
+
         /// <summary>Builds the named scene; false when the player has no such scene.</summary>
         public static bool Build(string name)
         {
