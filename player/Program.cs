@@ -37,6 +37,8 @@ namespace Player
                 }
                 Print(Console.Out);
             }
+            // Unity's player saves PlayerPrefs when the application ends.
+            PlayerPrefs.Save();
             return 0;
         }
 
@@ -45,7 +47,8 @@ namespace Player
         {
             EngineHost.SceneLoader = name =>
             {
-                if (!SceneBuilder.Build(name)) EngineHost.LogLines.Add("Scene not built by the player: " + name);
+                lock (EngineHost.LogLines)
+                    EngineHost.LogLines.Add(SceneBuilder.Build(name) ? "Scene " + name : "Scene not built by the player: " + name);
             };
             SceneBuilder.Build("Menu_Main");
             Frames(FRAMES_PER_COMMAND);
@@ -147,7 +150,7 @@ namespace Player
             for (int i = 0; i < EngineHost.Controls.Count; i++)
             {
                 var c = EngineHost.Controls[i];
-                o.WriteLine(string.Format(CultureInfo.InvariantCulture, "#{0} {1} \"{2}\" [{3:0},{4:0} {5:0}x{6:0}]", i, c.Kind, c.Text, c.Rect.x, c.Rect.y, c.Rect.width, c.Rect.height));
+                o.WriteLine(string.Format(CultureInfo.InvariantCulture, "#{0} {1} \"{2}\" [{3:0},{4:0} {5:0}x{6:0}]", i, c.Kind, c.Text?.Replace("\r", "").Replace("\n", "\\n"), c.Rect.x, c.Rect.y, c.Rect.width, c.Rect.height));
             }
             foreach (var line in SceneBuilder.Describe()) o.WriteLine(line);
             for (; _UrlShown < EngineHost.OpenedUrls.Count; _UrlShown++) o.WriteLine("URL " + EngineHost.OpenedUrls[_UrlShown]);

@@ -67,6 +67,7 @@ namespace Player
             New("GAv3", typeof(GoogleAnalyticsV3));
             New("Background", typeof(SpriteRenderer));
             var refresh = New("refresh-icon", typeof(Image), typeof(Animator), typeof(Button), typeof(RefreshIconAnimator));
+            refresh.GetComponent<Image>().enabled = false;
             refresh.GetComponent<Button>().onClick.AddListener(() => refresh.GetComponent<Animator>().Play("Refreshing"));
             for (int i = 1; i <= 5; i++)
             {
@@ -127,18 +128,30 @@ namespace Player
             foreach (var go in EngineHost.Objects.Where(a => a.activeInHierarchy).ToList())
             {
                 var text = go.GetComponent<Text>();
-                if (text != null && !string.IsNullOrEmpty(text.text)) yield return "Text " + go.name + " \"" + text.text + "\"";
+                if (text != null && text.enabled && !string.IsNullOrEmpty(text.text)) yield return "Text " + go.name + " \"" + text.text + "\"";
+                var mesh = go.GetComponent<TextMesh>();
+                if (mesh != null && !string.IsNullOrEmpty(mesh.text)) yield return "TextMesh " + go.name + " \"" + mesh.text + "\"";
+                var light = go.GetComponent<Light>();
+                if (light != null && light.enabled && light.intensity > 0)
+                {
+                    // A light shows on the keys (objects with a collider) whose layer is in its culling mask.
+                    var lit = EngineHost.Objects.Where(k => k.activeInHierarchy && k.GetComponent<Collider>() != null && (light.cullingMask & 1 << k.layer) != 0);
+                    if (lit.Any()) yield return "Lit " + string.Join(" ", lit.OrderBy(k => k.GetComponent<Collider>().ScreenRect.x).Select(k => k.name)) + " (" + go.name + ")";
+                }
                 var toggle = go.GetComponent<Toggle>();
                 if (toggle != null) yield return "Toggle " + go.name + (toggle.isOn ? " on" : " off");
                 var slider = go.GetComponent<Slider>();
                 if (slider != null) yield return "Slider " + go.name + " " + slider.value;
-                if (go.GetComponent<Button>() != null) yield return "Button " + go.name;
+                var image = go.GetComponent<Image>();
+                if (go.GetComponent<Button>() != null && (image == null || image.enabled)) yield return "Button " + go.name;
                 var renderer = go.GetComponent<Renderer>();
                 if (renderer != null && renderer.enabled && go.name != "Background") shown.Add(go.name);
                 var animator = go.GetComponent<Animator>();
                 if (animator != null && animator.GetCurrentAnimatorStateInfo(0).IsName("Refreshing")) shown.Add(go.name + "(Refreshing)");
             }
             if (shown.Count > 0) yield return "Shown " + string.Join(" ", shown);
+            var sounds = EngineHost.Objects.Where(a => a.activeInHierarchy).SelectMany(a => a.GetComponents<AudioSource>()).Where(a => a.isPlaying && !a.mute && a.volume > 0 && a.clip != null);
+            if (sounds.Any()) yield return "Sound " + string.Join(", ", sounds.Select(a => a.clip.name.Substring(a.clip.name.LastIndexOf('/') + 1) + " " + a.volume.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)));
         }
     }
 }

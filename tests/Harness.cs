@@ -14,9 +14,27 @@ namespace YourBand.Tests
     {
         /// <summary>The folder whose "pd" child is the persistent data path; the game keeps its files in "Your Band" beside it.</summary>
         public string Root { get; } = Directory.CreateTempSubdirectory("yourband").FullName;
-        public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>();
+        /// <summary>The environment of the player; the game's hosts point at a closed local port unless a test starts the server.</summary>
+        public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>
+        {
+            { "GAME_WEBAPI_URL", "http://127.0.0.1:1/" },
+            { "GAME_DOWNLOADS_URL", "http://127.0.0.1:1" },
+        };
 
         public string DataFile(string name) => Path.Combine(Root, "Your Band", "Data", name);
+
+        /// <summary>The repository's root folder.</summary>
+        public static string Repo => Path.GetDirectoryName(Here());
+
+        static string Here([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(file);
+
+        /// <summary>Starts as a returning player: English chosen, the first-run tutorial done, and these PlayerPrefs ints.</summary>
+        public Game Returning(string ints = "")
+        {
+            Directory.CreateDirectory(Path.Combine(Root, "pd"));
+            File.WriteAllText(Path.Combine(Root, "pd", "PlayerPrefs.txt"), "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1" + ints + "}}");
+            return this;
+        }
 
         /// <summary>Starts the player, types the commands and quits; returns everything it printed.</summary>
         public string Run(params string[] commands)
@@ -37,6 +55,54 @@ namespace YourBand.Tests
                 p.StandardInput.Close();
                 Assert.True(p.WaitForExit(120000), "the player did not end");
                 return output.Result;
+            }
+        }
+
+        /// <summary>
+        /// As Run, but types each command once the screen of the one before is printed, as a person does, so that
+        /// real time passes for the network; "until TEXT" types "wait 0.1" (50 ms apart) until a screen shows TEXT (20 s at most);
+        /// an Action runs in the test between two commands.
+        /// </summary>
+        public string RunLive(params object[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet", "exec \"" + typeof(Player.Program).Assembly.Location + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                WorkingDirectory = Root,
+            };
+            start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Root, "pd");
+            foreach (var s in Settings) start.Environment[s.Key] = s.Value;
+            var output = new System.Text.StringBuilder();
+            int screens = 0, expected = 1;
+            using (var p = Process.Start(start))
+            {
+                p.OutputDataReceived += (s, e) => { lock (output) { output.AppendLine(e.Data); if (e.Data?.StartsWith("---- screen") == true) screens++; } };
+                p.BeginOutputReadLine();
+                Func<string, string> type = c =>
+                {
+                    int from;
+                    lock (output) from = output.Length;
+                    if (c != null) { expected++; p.StandardInput.WriteLine(c); }
+                    for (int seen = -1; ; System.Threading.Thread.Sleep(30))
+                        lock (output)
+                        {
+                            if ((screens >= expected && seen == output.Length) || p.HasExited) return output.ToString(from, output.Length - from);
+                            seen = output.Length; // the screen is whole once no line came for 30 ms
+                        }
+                };
+                type(null);
+                foreach (var c in commands)
+                {
+                    if (c is Action act) act();
+                    else if (!((string)c).StartsWith("until ")) type((string)c);
+                    else for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 20000 && !type("wait 0.1").Contains(((string)c).Substring(6));) System.Threading.Thread.Sleep(50);
+                }
+                p.StandardInput.WriteLine("quit");
+                p.StandardInput.Close();
+                Assert.True(p.WaitForExit(120000), "the player did not end");
+                p.WaitForExit();
+                lock (output) return output.ToString();
             }
         }
 

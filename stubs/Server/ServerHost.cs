@@ -48,6 +48,8 @@ namespace YourBand.Server
 
         public int Port { get; }
         public string BaseUrl { get; }
+        /// <summary>When set, a song file or preview is sent in two halves with this pause between (a test can then see a download in progress).</summary>
+        public TimeSpan Song_Pause { get; set; }
 
         internal ServerHandle(int port, string dataFolder)
         {
@@ -83,7 +85,11 @@ namespace YourBand.Server
                 if (body == null) body = Encoding.UTF8.GetBytes(status == 404 ? "Not found" : "");
                 if (type != null) response.ContentType = type;
                 response.ContentLength64 = body.Length;
-                response.OutputStream.Write(body, 0, body.Length);
+                int half = Song_Pause > TimeSpan.Zero && (_Url_AssetBundle.IsMatch(path) || path.EndsWith(".mp3")) ? body.Length / 2 : 0;
+                response.OutputStream.Write(body, 0, half);
+                response.OutputStream.Flush();
+                Thread.Sleep(half > 0 ? Song_Pause : TimeSpan.Zero);
+                response.OutputStream.Write(body, half, body.Length - half);
             }
             catch (Exception e)
             {

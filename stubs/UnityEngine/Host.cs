@@ -323,11 +323,7 @@ namespace UnityEngine
                 return p;
             }
         }
-        public static void OpenURL(string url)
-        {
-            EngineHost.OpenedUrls.Add(url);
-            Console.WriteLine("URL: " + url);
-        }
+        public static void OpenURL(string url) => EngineHost.OpenedUrls.Add(url);
         public static void Quit() => EngineHost.QuitRequested = true;
     }
 
