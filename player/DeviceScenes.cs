@@ -79,8 +79,8 @@ namespace Player
         /// <summary>The 3D devices' guide lights light_1, light_2 and the ring of five medals sol_green1..5 under sol_green_parent1..5.</summary>
         static void Device_Lights_Sols()
         {
-            New("light_1", typeof(Light));
-            New("light_2", typeof(Light));
+            New("light_1", typeof(Light)).GetComponent<Light>().intensity = 0;
+            New("light_2", typeof(Light)).GetComponent<Light>().intensity = 0;
             for (int i = 1; i <= 5; i++)
             {
                 var sol = Child(New("sol_green_parent" + i), "sol_green" + i, typeof(Renderer), typeof(Animator), typeof(ClipAnimator));

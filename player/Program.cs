@@ -54,9 +54,16 @@ namespace Player
             Frames(FRAMES_PER_COMMAND);
         }
 
+        /// <summary>Runs frames at the pace of real time, so the network's answers arrive as they would in a run.</summary>
         public static void Frames(int count)
         {
-            for (int i = 0; i < count && !EngineHost.QuitRequested; i++) EngineHost.Frame();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
+            {
+                EngineHost.Frame();
+                int ahead = (int)((i + 1) * EngineHost.FrameStep * 1000 - clock.ElapsedMilliseconds);
+                if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+            }
         }
 
         /// <summary>Runs one typed command, then frames.</summary>

@@ -37,31 +37,12 @@ namespace YourBand.Tests
         }
 
         /// <summary>Starts the player, types the commands and quits; returns everything it printed.</summary>
-        public string Run(params string[] commands)
-        {
-            var start = new ProcessStartInfo("dotnet", "exec \"" + typeof(Player.Program).Assembly.Location + "\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                WorkingDirectory = Root,
-            };
-            start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Root, "pd");
-            foreach (var s in Settings) start.Environment[s.Key] = s.Value;
-            using (var p = Process.Start(start))
-            {
-                var output = p.StandardOutput.ReadToEndAsync();
-                foreach (var c in commands) p.StandardInput.WriteLine(c);
-                p.StandardInput.WriteLine("quit");
-                p.StandardInput.Close();
-                Assert.True(p.WaitForExit(120000), "the player did not end");
-                return output.Result;
-            }
-        }
+        public string Run(params string[] commands) => RunLive(commands);
 
         /// <summary>
         /// As Run, but types each command once the screen of the one before is printed, as a person does, so that
         /// real time passes for the network; "until TEXT" types "wait 0.1" (50 ms apart) until a screen shows TEXT (20 s at most);
-        /// an Action runs in the test between two commands.
+        /// an Action runs in the test between two commands; a Func&lt;bool&gt; types "wait 0.1" until it is true (20 s at most).
         /// </summary>
         public string RunLive(params object[] commands)
         {
@@ -83,7 +64,7 @@ namespace YourBand.Tests
                 {
                     int from;
                     lock (output) from = output.Length;
-                    if (c != null) { expected++; p.StandardInput.WriteLine(c); }
+                    if (c != null && !p.HasExited) { expected++; p.StandardInput.WriteLine(c); }
                     for (int seen = -1; ; System.Threading.Thread.Sleep(30))
                         lock (output)
                         {
@@ -95,11 +76,11 @@ namespace YourBand.Tests
                 foreach (var c in commands)
                 {
                     if (c is Action act) act();
+                    else if (c is Func<bool> until) for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 20000 && !until();) type("wait 0.1");
                     else if (!((string)c).StartsWith("until ")) type((string)c);
                     else for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 20000 && !type("wait 0.1").Contains(((string)c).Substring(6));) System.Threading.Thread.Sleep(50);
                 }
-                p.StandardInput.WriteLine("quit");
-                p.StandardInput.Close();
+                if (!p.HasExited) p.StandardInput.WriteLine("quit");
                 Assert.True(p.WaitForExit(120000), "the player did not end");
                 p.WaitForExit();
                 lock (output) return output.ToString();

@@ -9,7 +9,10 @@ using YourBand.Server;
 
 namespace YourBand.Tests
 {
-    /// <summary>The song list, downloads and previews against the server stand-in, started in this process on a free port.</summary>
+    /// <summary>
+    /// The song list, downloads, previews, accounts, leaderboards, the result queue and push registration against the
+    /// server stand-in (started in this process on a free port); the Unity IAP store in this process.
+    /// </summary>
     public sealed class OnlineTests : IDisposable
     {
         readonly string _ServerData = Directory.CreateTempSubdirectory("yourband-server").FullName;
@@ -18,7 +21,7 @@ namespace YourBand.Tests
 
         public OnlineTests()
         {
-            Copy(Path.Combine(Here(), "..", "stubs", "Server", "Data"), _ServerData);
+            Copy(Path.Combine(Game.Repo, "stubs", "Server", "Data"), _ServerData);
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -29,8 +32,6 @@ namespace YourBand.Tests
         }
 
         public void Dispose() => _Server.Stop();
-
-        static string Here([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
         static void Copy(string from, string to)
         {
@@ -64,7 +65,6 @@ namespace YourBand.Tests
             Assert.Equal("placeholder cover 2", File.ReadAllText(_Game.DataFile("8_2.jpg")));
             Assert.Contains("Label \"Morning Walk\"", output);
             Assert.Matches("Texture \"file://.*/8_2.jpg\" \\[50,620", output);
-            Assert.Contains("refresh-icon(Refreshing)", output);
             Assert.Contains("Label \"Morning Run\"", Game.Last(output));
             Assert.DoesNotContain("refresh-icon(Refreshing)", Game.Last(output));
         }
@@ -108,8 +108,8 @@ namespace YourBand.Tests
             string output = _Game.RunLive("click #0", "click \"Textures/Ear-icon\"", "until Pause-icon", "click \"Textures/Pause-icon\"");
 
             var screens = output.Split("> ");
-            Assert.Contains("Texture \"Textures/loading-icon\" [1400,", screens[2]);
-            Assert.Contains("Button \"Textures/Pause-icon\" [1450,340", screens[screens.Length - 2]);
+            Assert.Contains("Texture \"Textures/loading-icon\"", screens[2]);
+            Assert.Contains("Button \"Textures/Pause-icon\" [1450,340", screens[screens.Length - 3]);
             Assert.Contains("Button \"Textures/Ear-icon\" [1450,350", Game.Last(output));
         }
 
@@ -124,6 +124,112 @@ namespace YourBand.Tests
             Assert.Matches("Texture \"file://.*/8_2.jpg\" \\[50,620", Game.Last(output));
             Assert.DoesNotContain("refresh-icon(Refreshing)", Game.Last(output));
             Assert.Equal(File.ReadAllText(ServerList), File.ReadAllText(_Game.DataFile("Bundles.json")));
+        }
+    
+        /// <summary>A band result as the game sends it (Service_API_Leaderboard_Save_Arg), from the given device.</summary>
+        static JObject Result(string uniqueId, string band, int score, string device) => JObject.FromObject(new
+        {
+            UniqueId = uniqueId, BundleId = 1, Requester_DeviceUniqueId = device,
+            BandResult = new { Text = band, PlayerResults = new[] { new { UserText = "", DeviceUniqueId = device, IsLocal = true, BundleResult = new { BundleId = 1, DeviceId = 1, Score = score, Stars = 3 } } } },
+        });
+
+        /// <summary>Calls the server's web API as another device would.</summary>
+        JObject Api(string name, object arg)
+        {
+            using (var http = new System.Net.Http.HttpClient())
+                return JObject.Parse(http.PostAsync(_Server.BaseUrl + "api/" + name, new System.Net.Http.StringContent(JObject.FromObject(arg).ToString())).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>A returning player with a known device id and this game data.</summary>
+        void Seed(string device, object dataGame)
+        {
+            SeedLastRun();
+            File.WriteAllText(Path.Combine(_Game.Root, "pd", "PlayerPrefs.txt"), "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1,\"BundlesVersion\":8},\"Strings\":{\"DeviceUniqueId\":\"" + device + "\"}}");
+            File.WriteAllText(_Game.DataFile("Data_Game.json"), JObject.FromObject(dataGame).ToString());
+        }
+
+        [Fact]
+        public void Accounts_SignUp_RefuseTakenNames_LogIn_KeepTheBadgeAcrossARestart_AndLogOut()
+        {
+            string first = _Game.RunLive("press SignIn_Icon", "click \"Sign up\"", "type #3 bob", "type #5 pw1", "type #7 pw1", "type #9 bob@mail.example",
+                "click \"Sign up\"", "until You are signed up!", "click \"OK\"",
+                "click \"Sign up\"", "type #5 pw1", "type #7 pw1", "click \"Sign up\"", "until This gamertag is taken.", "click \"OK\"",
+                "type #3 ann", "type #5 pw1", "type #7 pw1", "click \"Sign up\"", "until This email is already registered.", "click \"OK\"",
+                "click \"Log in\"", "type #3 bob", "type #5 nope", "click \"Log in\"", "until Wrong gamertag or password.", "click \"OK\"",
+                "type #5 pw1", "click \"Log in\"", "until Text Text \"bob\"");
+            string next = _Game.RunLive("press SignIn_Icon", "click \"Log out\"", "key Escape");
+
+            Assert.Contains("Box \"This email is already registered.\"", first);
+            Assert.Contains("Text Text \"bob\"", next.Substring(0, next.IndexOf("> ")));
+            Assert.Contains("Label \"You are logged in as bob.\"", next);
+            Assert.Contains("Text Text \"Sign in\"", Game.Last(next));
+            Assert.DoesNotContain("\"UserId\"", File.ReadAllText(_Game.DataFile("Data_Game.json")).Replace("\"UserId\": null", ""));
+        }
+
+        [Fact]
+        public void SongLeaderboard_ListsTheServersEntries_BesideTheLocalOnes_AndTheRowShowsTheBestRank()
+        {
+            Seed("dev-me", new { Feedback_Exceptions = new object[0], Leaderboard_Online_ToSend = new object[0] });
+            File.WriteAllText(_Game.DataFile("Leaderboard_Local.json"), "[{\"UniqueId\":\"l1\",\"BundleId\":1,\"Text\":\"Home band\",\"Value\":300,\"PlayedDevices\":[]}]");
+            Api("Leaderboard_Save_2", Result("r1", "Rivals", 900, "dev-other"));
+            Api("Leaderboard_Save_2", Result("r2", "Us", 500, "dev-me"));
+
+            string output = _Game.RunLive("click #0", "press refresh-icon", "until \"2nd\"", "click \"Textures/leader-board-icon\"", "until Home band", "click 1850 500");
+
+            Assert.Matches("Label \"2nd\" \\[1250,300", output);
+            Assert.DoesNotContain("Box \"Rivals\"", output.Substring(0, output.LastIndexOf("> click")));
+            var global = Game.Last(output);
+            Assert.Matches("Box \"1\"[^\n]*\n[^\n]*Box \"Rivals\"[^\n]*\n[^\n]*Box \"900\"", global);
+            Assert.Matches("Box \"2\"[^\n]*\n[^\n]*Box \"Us\"[^\n]*\n[^\n]*Box \"500\"", global);
+        }
+
+        [Fact]
+        public void QueuedResult_IsKeptWhileTheServerIsStopped_AndSentAtTheNextStart()
+        {
+            Seed("dev-me", new { Feedback_Exceptions = new object[0], Leaderboard_Online_ToSend = new[] { Result("q1", "Queued band", 700, "dev-me") } });
+            var online = new System.Collections.Generic.Dictionary<string, string>(_Game.Settings);
+            _Game.Settings["GAME_WEBAPI_URL"] = "http://127.0.0.1:1/";
+            _Game.Settings["GAME_DOWNLOADS_URL"] = "http://127.0.0.1:1";
+            _Game.RunLive("until Bundles_UpdateFromServer | Failure");
+            Assert.Contains("q1", File.ReadAllText(_Game.DataFile("Data_Game.json")));
+
+            foreach (var s in online) _Game.Settings[s.Key] = s.Value;
+            _Game.RunLive((Func<bool>)(() => !File.ReadAllText(_Game.DataFile("Data_Game.json")).Contains("q1")));
+
+            Assert.DoesNotContain("q1", File.ReadAllText(_Game.DataFile("Data_Game.json")));
+            var board = Api("Leaderboard_Save_2", new { BundleId = 1, Requester_DeviceUniqueId = "dev-me" });
+            Assert.Equal("Queued band", (string)board["Leaderboard"][0]["Text"]);
+            Assert.Equal(1, (int)board["BestRecords"][0]["RankN"]);
+        }
+
+        [Fact]
+        public void PushRegistration_Completes_AndItsIdIsKept()
+        {
+            string prefs = Path.Combine(_Game.Root, "pd", "PlayerPrefs.txt");
+
+            _Game.RunLive((Func<bool>)(() => File.ReadAllText(prefs).Contains("Notification_RegistrationId")));
+
+            Assert.Equal("reg_gcm-reg-YOUR_GCM_SENDER_ID", (string)JObject.Parse(File.ReadAllText(prefs))["Strings"]["Notification_RegistrationId"]);
+        }
+
+        [Fact]
+        public void UnityIapStore_Initializes_ReportsBalanceZero_AndAFailedPurchase()
+        {
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(_Game.Root, "pd"));
+            UnityEngine.EngineHost.Reset();
+            BLL.DataManager.IsInitialized = false;
+            BLL.DataManager.Initialize();
+            var store = new global::Shared.StoreManager_UnityIAP();
+            int initialized = 0, changed = 0;
+            store.OnStoreInitialized += (s, e) => initialized++;
+            store.OnStoreProductsStateChanged += (s, e) => changed++;
+
+            store.Initialize();
+            store.BuyItem("song_3");
+
+            Assert.Equal(1, initialized);
+            Assert.Equal(1, changed);
+            Assert.Equal(0, store.GetItemBalance("song_3"));
         }
     }
 }

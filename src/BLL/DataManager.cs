@@ -649,7 +649,7 @@ namespace BLL
                     Handle = Constants.Notification_HandleId,
                     GCM_InstanceID = Constants.GCM_InstanceId,
                     SavedRegistrationId = saved_HandleId,
-                    UserId = ((LI == null) ? string.Empty : LI.UserId)
+                    UserId = ((LI == null) ? string.Empty : LI.id)
                 });
         }
 

@@ -127,7 +127,6 @@ namespace YourBand.Server
             return new RegisterOrUpdate_Arg
             {
                 id = user.Id,
-                UserId = user.Id,
                 Text = user.Gamertag,
                 Email = user.Email,
                 Provider = Provider_CorporateLogin,
