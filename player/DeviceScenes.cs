@@ -14,6 +14,9 @@ namespace Player
         static void Devices(Dictionary<string, Action> scenes)
         {
             scenes.Add("Device_Piano", Device_Piano);
+            scenes.Add("Device_HostOnly", Device_HostOnly);
+            scenes.Add("Device_Drum", Device_Drum);
+            scenes.Add("Device_Guitar_New", Device_Guitar_New);
         }
 
         /// <summary>
@@ -61,6 +64,7 @@ namespace Player
 
             var bar = New("MenuBar", typeof(RectTransform), typeof(Animator));
             device.MenuBar = bar;
+            device.gameObject.AddComponent<MenuBarAnimator>().Bar = bar;
             device.Menubar_Guideline = Child(bar, "Menubar_Guideline", typeof(Toggle)).GetComponent<Toggle>();
             device.Menubar_Guideline_Lable = Child(bar, "Menubar_Guideline_Lable", typeof(Text)).GetComponent<Text>();
             device.Menubar_Tempocreditslider = Child(bar, "Menubar_Tempocreditslider", typeof(Slider)).GetComponent<Slider>();

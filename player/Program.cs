@@ -39,6 +39,8 @@ namespace Player
             }
             // Unity's player saves PlayerPrefs when the application ends.
             PlayerPrefs.Save();
+            // The game's own threads (LAN discovery, sockets) end with the application, as in Unity's player.
+            Environment.Exit(0);
             return 0;
         }
 

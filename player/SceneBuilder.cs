@@ -150,6 +150,7 @@ namespace Player
                 if (animator != null && animator.GetCurrentAnimatorStateInfo(0).IsName("Refreshing")) shown.Add(go.name + "(Refreshing)");
             }
             if (shown.Count > 0) yield return "Shown " + string.Join(" ", shown);
+            foreach (var line in Describe_More()) yield return line;
             var sounds = EngineHost.Objects.Where(a => a.activeInHierarchy).SelectMany(a => a.GetComponents<AudioSource>()).Where(a => a.isPlaying && !a.mute && a.volume > 0 && a.clip != null);
             if (sounds.Any()) yield return "Sound " + string.Join(", ", sounds.Select(a => a.clip.name.Substring(a.clip.name.LastIndexOf('/') + 1) + " " + a.volume.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)));
         }

@@ -87,6 +87,18 @@ namespace YourBand.Tests
             }
         }
 
+        /// <summary>
+        /// Runs these players' scripts at the same time, each RunLive on its own thread (so each one's frames run while
+        /// the others' do), and returns their outputs in order. Scripts wait for one another with shared flags: an Action
+        /// that sets one, a Func&lt;bool&gt; that waits for it.
+        /// </summary>
+        public static string[] Together(params Func<string>[] runs)
+        {
+            var tasks = runs.Select(r => System.Threading.Tasks.Task.Factory.StartNew(r, System.Threading.Tasks.TaskCreationOptions.LongRunning)).ToArray();
+            System.Threading.Tasks.Task.WaitAll(tasks);
+            return tasks.Select(t => t.Result).ToArray();
+        }
+
         /// <summary>The last screen printed.</summary>
         public static string Last(string output) => output.Substring(output.LastIndexOf("---- screen", StringComparison.Ordinal));
 

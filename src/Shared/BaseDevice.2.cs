@@ -128,7 +128,7 @@ namespace Shared
 
                 _Scene_DeviceData = _Devices_Data.FirstOrDefault(a1 => a1.Device_Id == Setting_DeviceId);
 
-                if (_Scene_DeviceData.Device.DeviceDevId == (int)DeviceDevIds.Guitar_Acoustic || _Scene_DeviceData.Device.DeviceDevId == (int)DeviceDevIds.Guitar_Electric)
+                if (!_IsHostOnly() && (_Scene_DeviceData.Device.DeviceDevId == (int)DeviceDevIds.Guitar_Acoustic || _Scene_DeviceData.Device.DeviceDevId == (int)DeviceDevIds.Guitar_Electric))
                 {
                     foreach (NoteDescriptor n in _Device_Music_Descriptor.Notes.Where(a1 => a1.Chord == null).ToList())
                     {
@@ -156,7 +156,7 @@ namespace Shared
                     _Playgame_Option.IsGuideEnabled = true;
                 }
 
-                if (_Playgame_Option.TempoCredit <= 0)
+                if (_Playgame_Option.TempoCredit <= 0 || !_IsHostOnly() && !PlayerPrefs.HasKey(PlayerPrefs_Keys.First_Time.ToString()))
                 {
                     _Playgame_Option.TempoCredit = 1f;
                 }
@@ -471,7 +471,7 @@ namespace Shared
 
         public static void Update_Actions_Add(Action a)
         {
-            lock (_Update_Actions)
+            lock (_Update_Actions_Lock)
             {
                 _Update_Actions.Enqueue(a);
             }

@@ -320,16 +320,7 @@ namespace Shared
                         {
                             _Loading.Wait_Button_Text = LanguageManager.Get_String(Language_Strings.Load_Button_Start);
                             _Loading.Wait_Button_Visible = true;
-                            _Loading.Wait_Button_Action = () =>
-                            {
-                                _Net_Server_PlayerDatas_Actions(data =>
-                                {
-                                    // Start marks the host's own player as Ready. First() throws
-                                    // if no server entry exists, for example on a host-only
-                                    // device.
-                                    data.First(_a1 => _a1.IsServer).State = PlayerDataStates.Ready;
-                                });
-                            };
+                            _Loading.Wait_Button_Action = Server_PlayerDatas_Play_Start;
 
                             _Loading.Wait_Windows_Do = Server_PlayerDatas_Draw;
 
@@ -881,11 +872,7 @@ namespace Shared
                                 _Net_Result_State = Net_Result_States.WaitForSend;
                                 _Net_Result_Send_LastTry = -1;
 
-                                _Loading.Wait_Action_Update += (sender, e) =>
-                                {
-
-                                    this._Net_Result_State = Net_Result_States.ServerResponded;
-                                };
+                                _Loading.Wait_Action_Update += Result_WaitForSend_Handler(bandResult_Local);
                             }
                         }
                     }

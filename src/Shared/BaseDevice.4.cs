@@ -106,6 +106,13 @@ namespace Shared
                 // added again when their time comes.
                 _Guide_Descriptors.RemoveAll(a1 => _Guide_Descriptors.Where(b1 => _TimePassed_FromZero < b1.Note.Manual_Time_StartFromZero - _Guide_StartEarlier_Duration_Show).ToList().Contains(a1));
 
+                // The next guide is made for the first note, of the rebuilt list, that has not ended and has no guide.
+                if (Device_Music_Descriptor != null)
+                {
+                    _Play_Note_Index = Device_Music_Descriptor.Notes_Fixed.FindIndex(a1 => a1.Auto_Time_EndFromZero >= _TimePassed_FromZero && !_Guide_Descriptors.Exists(b1 => b1.Note == a1));
+                    if (_Play_Note_Index < 0) _Play_Note_Index = Device_Music_Descriptor.Notes_Fixed.Count;
+                }
+
             }
 
         }

@@ -749,7 +749,7 @@ namespace Shared
         {
             lock (_Net_Socket_MessageReceived_Lock)
             {
-                if (_Net_Client_State != Net_Client_States.NotConnected_AutoDiscover_Waiting)
+                if (_Net_Client_State != Net_Client_States.NotConnected_AutoDiscover_WaitForDiscovery)
                 {
                     //not discovering
                     return;
@@ -775,7 +775,7 @@ namespace Shared
 
                     LogManager.Log(string.Format("Broadcast Action: {0}", data_Safe), false);
 
-                    if (packet.Command == PacketCommands.Multicast_ByServer_Discover && GamePlayMode == GamePlayModes.Multiplayer_Shared_Client && _Net_Client_State == Net_Client_States.NotConnected_AutoDiscover_Waiting)
+                    if (packet.Command == PacketCommands.Multicast_ByServer_Discover && GamePlayMode == GamePlayModes.Multiplayer_Shared_Client && _Net_Client_State == Net_Client_States.NotConnected_AutoDiscover_WaitForDiscovery)
                     {
                         var discover = packet.Data.Json_DeserializeObject<Discover>();
                         LogManager.Log(string.Format("Server Broadcast Received, BundleId: {0}", discover.BundleId), false);

@@ -581,11 +581,52 @@ namespace Shared
                 // cannot load the results screen twice.
                 if (_Net_Result_State == Net_Result_States.ServerResponded)
                 {
-                    var menuR1 = new Menu_Result { BandResult = bandResult_Local, IsOwner = true };
+                    var menuR1 = new Menu_Result { BandResult = bandResult_Local, IsOwner = GamePlayMode != GamePlayModes.Multiplayer_Shared_Client };
                     Main.Start_After = () => Main.Instance.Load(menuR1);
                     _Net_Result_State = Net_Result_States.Done;
                     _LoadLevelAsync(Scenes.Menu_Main);
                 }
+            };
+        }
+
+        /// <summary>
+        /// The result of a shared play, a step each frame after the song. While WaitForSend, once a
+        /// second: a client sends its result to the host (NETWORK_QUICK_DELIVERY_SEND_TIMES tries, until
+        /// the host's ByServer_ResultTaken), and the host hands its own result (empty on a host-only
+        /// device, whose band may have answered already) to RPC_Server_TakeResult. Once every result
+        /// is in, the host keeps its band result in _Net_Server_MyBandResult and, a second after
+        /// sending the others theirs, takes it as answered; a client is answered by
+        /// ByServer_TakeBandResult. The band result then goes to the result screen.
+        /// </summary>
+        EventHandler Result_WaitForSend_Handler(BandResult bandResult_Local)
+        {
+            int tries = 0;
+            return (sw1, ew1) =>
+            {
+                if (_Net_Result_State == Net_Result_States.WaitForSend && (_Net_Result_Send_LastTry < 0 || _Time_time - _Net_Result_Send_LastTry > 1))
+                {
+                    _Net_Result_Send_LastTry = _Time_time;
+                    if (GamePlayMode == GamePlayModes.Multiplayer_Shared_Client)
+                    {
+                        if (tries++ < NETWORK_QUICK_DELIVERY_SEND_TIMES)
+                            _Net_Client_PlayerData.TCP_Packet_Send(PacketCommands.ByClient_SendResultToServer, bandResult_Local);
+                    }
+                    else if (_Net_Server_MyBandResult != null)
+                        RPC_Client_ResultTaken();
+                    else
+                        _Net_Server_PlayerDatas_Actions(data => RPC_Server_TakeResult(bandResult_Local == null ? string.Empty : YourBand.Shared.Constants.Json_SerializeObject(bandResult_Local), data.Where(a1 => a1.Device != null).ToList()));
+                }
+                if (GamePlayMode == GamePlayModes.Multiplayer_Shared_Server && _Net_Result_State == Net_Result_States.WaitForServerResponse && _Net_Server_MyBandResult != null)
+                {
+                    if (_Net_Server_ResultSentToAll_Time == 0)
+                        _Net_Server_ResultSentToAll_Time = _Time_time;
+                    else if (_Time_time - _Net_Server_ResultSentToAll_Time > 1)
+                    {
+                        _Net_Result_BandResult = _Net_Server_MyBandResult;
+                        _Net_Result_State = Net_Result_States.ServerResponded;
+                    }
+                }
+                Result_ServerResponded_Handler(_Net_Result_BandResult)(sw1, ew1);
             };
         }
 

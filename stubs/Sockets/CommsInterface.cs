@@ -1,11 +1,8 @@
-// Stand-in for Sockets.Plugin.CommsInterface (SocketsForPCL, callback-style port): this machine's network
-// interfaces, and the local address that the other socket stand-ins use (setting SOCKETS_MULTICAST_INTERFACE).
+// Stand-in for Sockets.Plugin.CommsInterface (SocketsForPCL, callback-style port): the device's LAN
+// interface, which is the local address that the other socket stand-ins use (setting SOCKETS_MULTICAST_INTERFACE).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
 using Sockets.Plugin.Abstractions;
 
 namespace Sockets.Plugin
@@ -21,19 +18,12 @@ namespace Sockets.Plugin
         public bool IsLoopback { get; private set; }
         public CommsInterfaceStatus ConnectionStatus { get; private set; }
 
-        /// <summary>The IPv4 addresses of this machine's interfaces (synchronous in this port).</summary>
+        /// <summary>This device's LAN interface, as the sockets here use it (synchronous in this port): the address of
+        /// the setting, connected. It is the address the other sockets bind and the one a host shows for joining,
+        /// so it is not reported as loopback even when the setting is 127.0.0.1 (which stands for the LAN in runs).</summary>
         public static List<CommsInterface> GetAllInterfacesAsync()
         {
-            return NetworkInterface.GetAllNetworkInterfaces().SelectMany(n =>
-            {
-                bool loopback = n.NetworkInterfaceType == NetworkInterfaceType.Loopback;
-                OperationalStatus s = n.OperationalStatus;
-                // Linux reports its loopback interface as Unknown although it is always up.
-                var status = s == OperationalStatus.Up || (loopback && s == OperationalStatus.Unknown) ? CommsInterfaceStatus.Connected
-                    : s == OperationalStatus.Down ? CommsInterfaceStatus.Disconnected : CommsInterfaceStatus.Unknown;
-                return n.GetIPProperties().UnicastAddresses.Where(a => a.Address.AddressFamily == AddressFamily.InterNetwork)
-                    .Select(a => new CommsInterface { IpAddress = a.Address.ToString(), IsLoopback = loopback || IPAddress.IsLoopback(a.Address), ConnectionStatus = status });
-            }).ToList();
+            return new List<CommsInterface> { new CommsInterface { IpAddress = _Local().ToString(), IsLoopback = false, ConnectionStatus = CommsInterfaceStatus.Connected } };
         }
 
         internal static IPAddress _Local()
