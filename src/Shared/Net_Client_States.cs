@@ -6,7 +6,6 @@ namespace Shared
     public enum Net_Client_States
     {
         NotConnected_AutoDiscover_WaitForDiscovery,
-        NotConnected_AutoDiscover_Waiting,
         NotConnected_AutoDiscover_Discovered,
         NotConnected_Manual_WaitForInput,
         NotConnected_Manual_WaitForInput_ConnectFailed,
