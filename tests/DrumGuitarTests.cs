@@ -52,9 +52,6 @@ namespace YourBand.Tests
             return notes;
         }
 
-        /// <summary>The screens printed after each command, each beginning with the command.</summary>
-        internal static string[] Screens(string output) => output.Split("\n> ").Where(s => !s.StartsWith("quit")).ToArray();
-
         /// <summary>
         /// The result screen of a play whose every hit is gold: 100 points each times the combo coefficient (x10 for the
         /// first 9 hits, x20 for the next 8, x30 after), scaled to 100000 / ((hits - 16) * 300 + 2400) / 10; five stars.
@@ -82,7 +79,7 @@ namespace YourBand.Tests
                 play.At(note.Start + 0.1, "touch " + note.Pad);
                 play.At(note.Start + 0.5, "touch");
             }
-            var screens = Screens(_Game.RunLive(ToInstrument("click #2").Concat(play.Commands).Concat(new[] { "wait 3", "wait 6" }).ToArray()));
+            var screens = Game.Screens(_Game.RunLive(ToInstrument("click #2").Concat(play.Commands).Concat(new[] { "wait 3", "wait 6" }).ToArray()));
 
             var touched = Enumerable.Range(1, screens.Length - 1).Where(i => screens[i].StartsWith("touch K")).ToList();
             Assert.Equal(notes.Count, touched.Count);
@@ -130,7 +127,7 @@ namespace YourBand.Tests
                 else play.At(notes[i].Start + 0.1, "touch " + slot + " String" + strings[i]);
                 play.At(notes[i].Start + 0.5, "touch");
             }
-            var screens = Screens(_Game.RunLive(ToInstrument("click #3").Concat(play.Commands).Concat(new[] { "wait 3", "wait 6" }).ToArray()));
+            var screens = Game.Screens(_Game.RunLive(ToInstrument("click #3").Concat(play.Commands).Concat(new[] { "wait 3", "wait 6" }).ToArray()));
 
             var starts = Enumerable.Range(1, screens.Length - 1).Where(i => Regex.IsMatch(screens[i], "^touch Chord\\d (String\\d|1300,950)")).ToList();
             Assert.Contains("Image Convas_Game_BG Convas_Game_BG_Electric", screens[starts[0] - 1]);
@@ -161,7 +158,7 @@ namespace YourBand.Tests
                 "press Menubar_Pause", "wait 1", "press Menubar_Device_Toggle1", "press Menubar_Pause", "slider Menubar_Tempocreditslider 1.5",
                 "click \"Textures/Menu-icon\"", "click \"Textures/Menu-icon\"", "press Menubar_Exit",
                 "click #1", "click \"Acoustic guitar: chords\"", "until Box \"2\"", "click \"Textures/Menu-icon\"");
-            var screens = Screens(_Game.RunLive(script));
+            var screens = Game.Screens(_Game.RunLive(script));
             string Screen(string command, int nth = 0) => screens.Where(s => s.StartsWith(command)).ElementAt(nth);
 
             // Opened in the drum's count-in: the guide, the tempo, and a toggle for each other part of the song.

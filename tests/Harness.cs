@@ -99,6 +99,9 @@ namespace YourBand.Tests
             return tasks.Select(t => t.Result).ToArray();
         }
 
+        /// <summary>The screens printed, each beginning with the command that led to it.</summary>
+        public static string[] Screens(string output) => output.Split("\n> ").Where(s => !s.StartsWith("quit")).ToArray();
+
         /// <summary>The last screen printed.</summary>
         public static string Last(string output) => output.Substring(output.LastIndexOf("---- screen", StringComparison.Ordinal));
 

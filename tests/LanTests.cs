@@ -26,8 +26,6 @@ namespace YourBand.Tests
         /// <summary>Multiplayer, Host or Join, song 1, then the commands that follow (the instrument: #0 keyboard, #2 drum, #4 host only).</summary>
         static object[] Band(string role, params object[] then) => new object[] { "click #1", "click \"" + role + "\"", "click \"First Steps\"" }.Concat(then).ToArray();
 
-        static string[] Screens(string output) => output.Split("\n> ");
-
         static Func<bool> Waits(ManualResetEventSlim flag) => () => flag.IsSet;
 
         const string COUNT_IN_2 = "until Box \"2\" [0,0 1920x1080]";
@@ -51,9 +49,9 @@ namespace YourBand.Tests
             Assert.Contains("Connected. Waiting for the host to start", client);
             Assert.Contains("Texture \"Textures/Drum_Light\"", host);
             // The client's clock follows the host's: 13 s left at the start, as the host's tempo gives (its own, 40).
-            Assert.Matches("Box \"1[23]\" \\[910,21", Screens(client).First(s => s.StartsWith("wait 3.1")));
+            Assert.Matches("Box \"1[23]\" \\[910,21", Game.Screens(client).First(s => s.StartsWith("wait 3.1")));
             // The drum track plays on the host until the client's miss mutes it; the wrong pad then sounds there.
-            var hs = Screens(host);
+            var hs = Game.Screens(host);
             string music = hs.First(s => s.StartsWith("wait 3.1")), missed = hs.First(s => s.StartsWith("wait 2.4")), wrong = hs.First(s => s.StartsWith("wait 3\n"));
             Assert.Matches("Sound Music_Backing .*Music_Drum 1", music);
             Assert.Contains("Sound Music_Backing", missed);
@@ -109,7 +107,7 @@ namespace YourBand.Tests
                 () => Player().RunLive(Band("Join", "click #2", COUNT_IN_2, "wait 14", "until Keyboard:", "wait 1")));
             string host = outputs[0];
 
-            var hs = Screens(host);
+            var hs = Game.Screens(host);
             // 13 s of song at tempo 1.5 and the 3 s count-in.
             Assert.Matches("Box \"00:1[56]\" \\[400,5", hs.First(s => s.StartsWith("click \"Start\"")));
             Assert.Matches("Box \"00:(09|10)\" \\[400,5", hs.First(s => s.StartsWith("wait 6")));

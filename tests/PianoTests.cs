@@ -63,9 +63,6 @@ namespace YourBand.Tests
             return commands;
         }
 
-        /// <summary>The screens printed after each command, each beginning with the command.</summary>
-        static string[] Screens(string output) => output.Split("\n> ").Where(s => !s.StartsWith("quit")).ToArray();
-
         /// <summary>The seconds left, as the round clock at the top shows them (the box drawn over its shadow).</summary>
         static string Remaining(string screen)
         {
@@ -83,7 +80,7 @@ namespace YourBand.Tests
             string output = _Game.RunLive(script);
 
             foreach (var digit in new[] { "3", "2", "1" }) Assert.Contains("#0 Box \"" + digit + "\" [0,0 1920x1080]", output);
-            var touched = Screens(output).Where(s => s.StartsWith("touch K")).ToList();
+            var touched = Game.Screens(output).Where(s => s.StartsWith("touch K")).ToList();
             Assert.Equal(notes.Count, touched.Count);
             for (int i = 0; i < notes.Count; i++)
                 Assert.Matches("\nLit " + notes[i].Key + " \\(light_" + (i % 2 + 1) + "\\)", touched[i]);
@@ -93,7 +90,7 @@ namespace YourBand.Tests
 
             // 19 gold notes: 100 points each times the combo coefficient (x10 for 9, x20 for 8, x30 for 2), scaled to
             // 100000 / ((19 - 16) * 300 + 2400) / 10.
-            var result = Screens(output).Single(s => s.StartsWith("wait 6"));
+            var result = Game.Screens(output).Single(s => s.StartsWith("wait 6"));
             Assert.Contains("#0 Box \"x19\"", result);
             Assert.Contains("#1 Box \"x0\"", result);
             Assert.Contains("#2 Box \"x0\"", result);
@@ -109,7 +106,7 @@ namespace YourBand.Tests
             var notes = Notes();
             // Notes 0 to 2 played, note 3 left, and the finger back at note 4 after a while.
             var script = ToCountIn.Concat(Play(notes.Take(3).ToList())).Concat(new[] { "wait 2", "wait 2", "touch " + notes[4].Key, "wait 1" }).ToArray();
-            var screens = Screens(_Game.RunLive(script));
+            var screens = Game.Screens(_Game.RunLive(script));
 
             Assert.Contains("Music_Piano 1", screens.Last(s => s.StartsWith("touch " + notes[2].Key)));
             var held = screens.Where(s => s.StartsWith("wait 2")).ToArray();
@@ -129,7 +126,7 @@ namespace YourBand.Tests
         {
             var notes = Notes();
             var script = ToCountIn.Concat(Play(notes.Take(1).ToList())).Concat(new[] { "touch K10" }).ToArray();
-            var screens = Screens(_Game.RunLive(script));
+            var screens = Game.Screens(_Game.RunLive(script));
 
             string scored = Score(screens[screens.Length - 2]), after = Score(screens.Last());
             Assert.NotEqual("Score: 0", scored);

@@ -16,7 +16,7 @@ namespace YourBand.Tests
             Directory.CreateDirectory(Path.Combine(_Game.Root, "pd"));
             File.WriteAllText(Path.Combine(_Game.Root, "pd", "PlayerPrefs.txt"),
                 "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1},\"Strings\":{\"GamePlayOption\":\"{\\\"TempoCredit\\\":1.5,\\\"IsGuideEnabled\\\":true}\"}}");
-            var screens = DrumGuitarTests.Screens(_Game.RunLive("click \"Textures/about-icon\"", "click \"How to play\"", "click \"Play the tutorial\"",
+            var screens = Game.Screens(_Game.RunLive("click \"Textures/about-icon\"", "click \"How to play\"", "click \"Play the tutorial\"",
                 "click #0", "click \"First Steps\"", "click #2", "click #0", "wait 6", "click \"Continue\"", "wait 1", "click \"Continue\"",
                 "touch K1", "touch", "wait 1", "touch K1", "touch K5", "touch", "touch K5", "touch", "wait 1", "touch K3", "touch", "touch K3", "touch",
                 "wait 1", "click \"Continue\"", "wait 1"));
