@@ -102,7 +102,7 @@ namespace YourBand.Tests
         public void AHostOnly_ShowsTheTimeLeft_AndTheBandResultReachesEveryMember()
         {
             var outputs = Game.Together(
-                () => Player(1.5).RunLive(Band("Host", "click #4", "until Box \"Keyboard\"", "until Box \"Drum\"", "click \"Start\"", "wait 6", "wait 9", "until Drum:", "wait 2")),
+                () => Player(1.5).RunLive(Band("Host", "click #4", "until Box \"Keyboard\"", "until Box \"Drum\"", "click \"Start\"", "wait 6", "wait 9", "until Drum:", "wait 4")),
                 () => Player().RunLive(Band("Join", "click #0", COUNT_IN_2, "wait 14", "until Drum:", "wait 1")),
                 () => Player().RunLive(Band("Join", "click #2", COUNT_IN_2, "wait 14", "until Keyboard:", "wait 1")));
             string host = outputs[0];

@@ -73,7 +73,7 @@ namespace YourBand.Tests
         public void FreeSong_Downloads_BackCancels_DeleteRemovesIt_AndTheDownloadedSongLoads()
         {
             SeedLastRun();
-            _Server.Song_Pause = TimeSpan.FromSeconds(1);
+            _Server.Song_Pause = TimeSpan.FromSeconds(3);
             string song = _Game.DataFile("8_2.unity3d");
 
             string output = _Game.RunLive("click #0", "click \"Morning Walk\"", "until 50 %", "key Escape", "until Morning Walk",
@@ -104,7 +104,7 @@ namespace YourBand.Tests
         public void Preview_ShowsLoading_ThenPlays_AndPauses()
         {
             SeedLastRun();
-            _Server.Song_Pause = TimeSpan.FromSeconds(1);
+            _Server.Song_Pause = TimeSpan.FromSeconds(3);
             string output = _Game.RunLive("click #0", "click \"Textures/Ear-icon\"", "until Pause-icon", "click \"Textures/Pause-icon\"");
 
             var screens = output.Split("> ");
