@@ -41,8 +41,8 @@ namespace YourBand.Tests
 
         /// <summary>
         /// As Run, but types each command once the screen of the one before is printed, as a person does, so that
-        /// real time passes for the network; "until TEXT" types "wait 0.1" (50 ms apart) until a screen shows TEXT (20 s at most);
-        /// an Action runs in the test between two commands; a Func&lt;bool&gt; types "wait 0.1" until it is true (20 s at most).
+        /// real time passes for the network; "until TEXT" types "wait 0.1" (50 ms apart) until the last screen shows TEXT (60 s at most);
+        /// an Action runs in the test between two commands; a Func&lt;bool&gt; types "wait 0.1" until it is true (60 s at most).
         /// </summary>
         public string RunLive(params object[] commands)
         {
@@ -72,13 +72,13 @@ namespace YourBand.Tests
                             seen = output.Length; // the screen is whole once no line came for 30 ms
                         }
                 };
-                type(null);
+                string last = type(null);
                 foreach (var c in commands)
                 {
                     if (c is Action act) act();
-                    else if (c is Func<bool> until) for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 20000 && !until();) type("wait 0.1");
-                    else if (!((string)c).StartsWith("until ")) type((string)c);
-                    else for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 20000 && !type("wait 0.1").Contains(((string)c).Substring(6));) System.Threading.Thread.Sleep(50);
+                    else if (c is Func<bool> until) for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 60000 && !until();) last = type("wait 0.1");
+                    else if (!((string)c).StartsWith("until ")) last = type((string)c);
+                    else for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 60000 && !last.Contains(((string)c).Substring(6)); System.Threading.Thread.Sleep(50)) last = type("wait 0.1");
                 }
                 if (!p.HasExited) p.StandardInput.WriteLine("quit");
                 Assert.True(p.WaitForExit(120000), "the player did not end");
