@@ -96,7 +96,7 @@ namespace Player
         /// <summary>A key of a 3D device: tagged and on a layer named after it (the guide lights' culling mask), a collider where it shows on screen (y from the bottom), its wrong-note sound and its script.</summary>
         static void Device_Key<TScript>(string name, Rect screenRect) where TScript : BaseDeviceObject_Script
         {
-            if (!EngineHost.Layers.ContainsKey(name)) EngineHost.Layers[name] = Math.Max(8, EngineHost.Layers.Values.Max() + 1);
+            if (!EngineHost.Layers.ContainsKey(name)) EngineHost.Layers[name] = 8 + EngineHost.Layers.Count;
             var key = New(name, typeof(BoxCollider), typeof(Renderer), typeof(AudioSource), typeof(TScript));
             key.tag = name;
             key.layer = EngineHost.Layers[name];

@@ -102,10 +102,11 @@ namespace Player
             return new GUISkin { name = name };
         }
 
-        /// <summary>The refresh icon's state machine as the scene's animator holds it: "Back Default" leaves Refreshing.</summary>
+        /// <summary>The refresh icon's state machine as the scene's animator holds it: "Back Default" leaves Refreshing.
+        /// It steps after every script's Update, as an animator does.</summary>
         public class RefreshIconAnimator : MonoBehaviour
         {
-            void Update()
+            void LateUpdate()
             {
                 var animator = GetComponent<Animator>();
                 if (animator.GetCurrentAnimatorStateInfo(0).IsName("Refreshing") && animator.GetBool("Back Default"))

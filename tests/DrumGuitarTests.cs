@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -17,40 +14,6 @@ namespace YourBand.Tests
 
         /// <summary>Single, song 1, then an instrument of the instrument menu.</summary>
         static string[] ToInstrument(params string[] clicks) => new[] { "click #0", "click \"First Steps\"" }.Concat(clicks).ToArray();
-
-        /// <summary>
-        /// Commands put at times of the song clock, from the count-in's 2 on (it turns to 2 at 1 s, and "until" looks every
-        /// 0.1 s): a command other than wait runs the player's 10 frames of 1/30 s and a touch takes hold in the first.
-        /// </summary>
-        sealed class Timed
-        {
-            const double FRAME = 1 / 30.0, COMMAND_SECONDS = 10 * FRAME;
-            public readonly List<string> Commands = new List<string> { "until Box \"2\"" };
-            double _Clock = 1.05;
-
-            public void At(double time, string command)
-            {
-                int frames = (int)Math.Round((time - FRAME - _Clock) / FRAME);
-                if (frames > 0) Commands.Add("wait " + (frames * FRAME - 0.001).ToString("0.####", CultureInfo.InvariantCulture));
-                Commands.Add(command);
-                _Clock += Math.Max(frames, 0) * FRAME + COMMAND_SECONDS;
-            }
-        }
-
-        /// <summary>A part of song 1 from its descriptor: each note and its start on the song clock (notes follow the 3 s
-        /// count-in; a whole note lasts 240/tempo s).</summary>
-        static List<(JsonElement Note, double Start)> Notes(string descriptor)
-        {
-            var json = JsonDocument.Parse(File.ReadAllText(Path.Combine(Game.Repo, "src", "Resources", "Bundle", "1", descriptor + ".json"))).RootElement;
-            double whole = 240 / json.GetProperty("Tempo").GetDouble(), start = 3;
-            var notes = new List<(JsonElement, double)>();
-            foreach (var note in json.GetProperty("Notes").EnumerateArray())
-            {
-                notes.Add((note, start));
-                start += whole * note.GetProperty("Note_Length").GetDouble();
-            }
-            return notes;
-        }
 
         /// <summary>
         /// The result screen of a play whose every hit is gold: 100 points each times the combo coefficient (x10 for the
@@ -71,7 +34,7 @@ namespace YourBand.Tests
         {
             // Drum.cs: the E number of the note's "P1-E<n>-V100" picks the pad.
             var pads = new Dictionary<string, string> { { "8", "K1" }, { "9", "K1" }, { "7", "K2" }, { "5", "K3" }, { "6", "K3" }, { "1", "K4" }, { "0", "K5" } };
-            var notes = Notes("Descriptor_Drum").Select(n => (Pad: pads[Regex.Match(n.Note.GetProperty("Pitches")[0].GetProperty("Instrument_Id").GetString(), "-E(\\d+)-").Groups[1].Value], n.Start)).ToList();
+            var notes = Game.Notes("Descriptor_Drum").Select(n => (Pad: pads[Regex.Match(n.Note.GetProperty("Pitches")[0].GetProperty("Instrument_Id").GetString(), "-E(\\d+)-").Groups[1].Value], n.Start)).ToList();
             // A drum note counts up to 0.467 s: each pad is touched 0.1 s after its note starts and left 0.4 s later.
             var play = new Timed();
             foreach (var note in notes)
@@ -106,7 +69,7 @@ namespace YourBand.Tests
         [Fact]
         public void ElectricGuitar_ShowsEachChordInItsSlot_AndItsGuideLines_SlotWithStringOrStrum_EndsWithFullMarks()
         {
-            var notes = Notes("Descriptor_GuitarElectric");
+            var notes = Game.Notes("Descriptor_GuitarElectric");
             var chords = notes.Select(n => n.Note.GetProperty("Chord").GetProperty("Name").GetString()).ToList();
             var slots = Slots(chords);
             // A note of one pitch: its chord's slot held with its string. A chord of several pitches is played on all six
@@ -143,56 +106,49 @@ namespace YourBand.Tests
             AssertFullMarks(screens.Last(), strings.Sum(s => s.Split(',').Length));
         }
 
-        /// <summary>The seconds left, as the round clock at the top shows them (the box drawn over its shadow).</summary>
-        internal static string Remaining(string screen)
-        {
-            var lines = screen.Split('\n');
-            return lines[Array.FindIndex(lines, l => l.Contains("Texture \"Textures/circle-shadow\"")) + 1].Split('"')[1];
-        }
-
         [Fact]
-        public void MenuBar_GuideToggle_InstrumentMute_PauseHoldsTheClock_TempoMidSong_ExitKeepsTheTempoForTheAcousticGuitar()
+        public void MenuBar_GuideToggle_InstrumentMute_PauseHoldsTheClock_TempoMidSong_ExitKeepsTheTempoAndGuideForTheAcousticGuitar()
         {
             var script = ToInstrument("click #2", "until Box \"2\"",
                 "click \"Textures/Menu-icon\"", "press Menubar_Guideline", "press Menubar_Guideline", "press Menubar_Device_Toggle1", "wait 0.7",
                 "press Menubar_Pause", "wait 1", "press Menubar_Device_Toggle1", "press Menubar_Pause", "slider Menubar_Tempocreditslider 1.5",
-                "click \"Textures/Menu-icon\"", "click \"Textures/Menu-icon\"", "press Menubar_Exit",
+                "click \"Textures/Menu-icon\"", "click \"Textures/Menu-icon\"", "press Menubar_Guideline", "press Menubar_Exit",
                 "click #1", "click \"Acoustic guitar: chords\"", "until Box \"2\"", "click \"Textures/Menu-icon\"");
             var screens = Game.Screens(_Game.RunLive(script));
-            string Screen(string command, int nth = 0) => screens.Where(s => s.StartsWith(command)).ElementAt(nth);
 
             // Opened in the drum's count-in: the guide, the tempo, and a toggle for each other part of the song.
-            var open = Screen("click \"Textures/Menu-icon\"");
+            var open = Game.Screen(screens, "click \"Textures/Menu-icon\"");
             Assert.Contains("Slider Menubar_Tempocreditslider 1", open);
             Assert.Contains("Text Menubar_Device_Label1 \"Keyboard\"\nToggle Menubar_Device_Toggle1 on", open);
             Assert.Contains("GuideLine(Clone)", open);
-            Assert.DoesNotContain("GuideLine(Clone)", Screen("press Menubar_Guideline"));
-            Assert.Contains("GuideLine(Clone)", Screen("press Menubar_Guideline", 1));
+            Assert.DoesNotContain("GuideLine(Clone)", Game.Screen(screens, "press Menubar_Guideline"));
+            Assert.Contains("GuideLine(Clone)", Game.Screen(screens, "press Menubar_Guideline", 1));
             // The keyboard muted: once the music starts (with the first note, at 3 s), it plays without the keyboard's track.
-            Assert.Contains("Toggle Menubar_Device_Toggle1 off", Screen("press Menubar_Device_Toggle1"));
-            Assert.Contains("Music_Backing 0.2, Music_GuitarAcoustic_1 0.2", Screen("wait 0.7"));
+            Assert.Contains("Toggle Menubar_Device_Toggle1 off", Game.Screen(screens, "press Menubar_Device_Toggle1"));
+            Assert.Contains("Music_Backing 0.2, Music_GuitarAcoustic_1 0.2", Game.Screen(screens, "wait 0.7"));
             // Pause holds the clock and the music; Play (the same button) resumes both, with the keyboard unmuted meanwhile.
-            var paused = Screen("press Menubar_Pause");
+            var paused = Game.Screen(screens, "press Menubar_Pause");
             Assert.Contains("Text Menubar_Pause_Text \"Play\"", paused);
             Assert.DoesNotContain("Music_", paused);
-            Assert.Equal(Remaining(paused), Remaining(Screen("wait 1")));
-            Assert.DoesNotContain("Music_", Screen("wait 1"));
-            var resumed = Screen("press Menubar_Pause", 1);
+            Assert.Equal(Game.Remaining(paused), Game.Remaining(Game.Screen(screens, "wait 1")));
+            Assert.DoesNotContain("Music_", Game.Screen(screens, "wait 1"));
+            var resumed = Game.Screen(screens, "press Menubar_Pause", 1);
             Assert.Contains("Text Menubar_Pause_Text \"Pause\"", resumed);
             Assert.Contains("Music_Piano 0.2", resumed);
-            Assert.Equal("19", Remaining(resumed));
+            Assert.Equal("19", Game.Remaining(resumed));
             // Tempo x1.5 between the first two notes: the 19 s left become 12, the music's pitch 1.5, and the second note's pad lights.
-            var faster = Screen("slider");
-            Assert.Equal("12", Remaining(faster));
+            var faster = Game.Screen(screens, "slider");
+            Assert.Equal("12", Game.Remaining(faster));
             Assert.Contains("\nPitch 1.5\n", faster);
             Assert.Contains("\nLit K3 ", faster);
-            Assert.DoesNotContain("Menubar_", Screen("click \"Textures/Menu-icon\"", 1));
-            // Exit: the instrument menu; the next play, on the classic guitar, keeps the tempo.
-            Assert.Contains("Box \"Choose your instrument\"", Screen("press Menubar_Exit"));
+            Assert.DoesNotContain("Menubar_", Game.Screen(screens, "click \"Textures/Menu-icon\"", 1));
+            // Guide off, then Exit: the instrument menu; the next play, on the classic guitar, keeps the tempo and the guide off.
+            Assert.Contains("Box \"Choose your instrument\"", Game.Screen(screens, "press Menubar_Exit"));
             var next = screens.Last();
             Assert.Contains("Image Convas_Game_BG Convas_Game_BG_Classic", next);
             Assert.Contains("Slider Menubar_Tempocreditslider 1.5", next);
-            Assert.Equal("13", Remaining(next));
+            Assert.Contains("Toggle Menubar_Guideline off", next);
+            Assert.Equal("13", Game.Remaining(next));
         }
     }
 }

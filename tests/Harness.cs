@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -28,11 +30,17 @@ namespace YourBand.Tests
 
         static string Here([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
-        /// <summary>Starts as a returning player: English chosen, the first-run tutorial done, and these PlayerPrefs ints.</summary>
-        public Game Returning(string ints = "")
+        /// <summary>
+        /// Starts as a returning player: English chosen, the first-run tutorial done, these PlayerPrefs ints, the device id
+        /// if one is given, and a tempo other than 1 saved in the play options.
+        /// </summary>
+        public Game Returning(string ints = "", string device = null, double tempo = 1)
         {
+            var strings = new List<string>();
+            if (device != null) strings.Add("\"DeviceUniqueId\":\"" + device + "\"");
+            if (tempo != 1) strings.Add("\"GamePlayOption\":\"{\\\"TempoCredit\\\":" + tempo.ToString(CultureInfo.InvariantCulture) + ",\\\"IsGuideEnabled\\\":true}\"");
             Directory.CreateDirectory(Path.Combine(Root, "pd"));
-            File.WriteAllText(Path.Combine(Root, "pd", "PlayerPrefs.txt"), "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1" + ints + "}}");
+            File.WriteAllText(Path.Combine(Root, "pd", "PlayerPrefs.txt"), "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1" + ints + "},\"Strings\":{" + string.Join(",", strings) + "}}");
             return this;
         }
 
@@ -105,8 +113,49 @@ namespace YourBand.Tests
         /// <summary>The last screen printed.</summary>
         public static string Last(string output) => output.Substring(output.LastIndexOf("---- screen", StringComparison.Ordinal));
 
+        /// <summary>The nth screen (from 0) whose command begins so.</summary>
+        public static string Screen(string[] screens, string command, int nth = 0) => screens.Where(s => s.StartsWith(command)).ElementAt(nth);
+
         /// <summary>The index of the first control on a screen whose line holds all the given words.</summary>
         public static string Control(string screen, params string[] words) =>
             screen.Split('\n').Where(l => l.StartsWith("#") && words.All(l.Contains)).Select(l => l.Substring(0, l.IndexOf(' '))).First();
+
+        /// <summary>The seconds left, as the round clock at the top shows them (the box drawn over its shadow).</summary>
+        public static string Remaining(string screen)
+        {
+            var lines = screen.Split('\n');
+            return lines[Array.FindIndex(lines, l => l.Contains("Texture \"Textures/circle-shadow\"")) + 1].Split('"')[1];
+        }
+
+        /// <summary>A part of song 1 from its descriptor: each note, its start and its end on the song clock (notes follow
+        /// the 3 s count-in; a whole note lasts 240/tempo s).</summary>
+        public static List<(JsonElement Note, double Start, double End)> Notes(string descriptor)
+        {
+            var json = JsonDocument.Parse(File.ReadAllText(Path.Combine(Repo, "src", "Resources", "Bundle", "1", descriptor + ".json"))).RootElement;
+            double whole = 240 / json.GetProperty("Tempo").GetDouble(), start = 3;
+            var notes = new List<(JsonElement, double, double)>();
+            foreach (var note in json.GetProperty("Notes").EnumerateArray())
+                notes.Add((note, start, start += whole * note.GetProperty("Note_Length").GetDouble()));
+            return notes;
+        }
+    }
+
+    /// <summary>
+    /// Commands put at times of the song clock, from the count-in's 1 on (it turns to 2 at 1 s, "until" looks every 0.1 s,
+    /// then a second passes): a command other than wait runs the player's 10 frames of 1/30 s and a touch takes hold in the first.
+    /// </summary>
+    public sealed class Timed
+    {
+        const double FRAME = 1 / 30.0, COMMAND_SECONDS = 10 * FRAME;
+        public readonly List<string> Commands = new List<string> { "until Box \"2\"", "wait 1" };
+        double _Clock = 2.05;
+
+        public void At(double time, string command)
+        {
+            int frames = (int)Math.Round((time - FRAME - _Clock) / FRAME);
+            if (frames > 0) Commands.Add("wait " + (frames * FRAME - 0.001).ToString("0.####", CultureInfo.InvariantCulture));
+            Commands.Add(command);
+            _Clock += Math.Max(frames, 0) * FRAME + COMMAND_SECONDS;
+        }
     }
 }

@@ -15,11 +15,8 @@ namespace YourBand.Tests
         /// <summary>A returning player on the loopback interface; a tempo other than 1 is saved in its play options.</summary>
         static Game Player(double tempo = 1)
         {
-            var game = new Game().Returning();
+            var game = new Game().Returning(tempo: tempo);
             game.Settings["SOCKETS_MULTICAST_INTERFACE"] = "127.0.0.1";
-            if (tempo != 1)
-                File.WriteAllText(Path.Combine(game.Root, "pd", "PlayerPrefs.txt"), "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1},\"Strings\":{\"GamePlayOption\":"
-                    + "\"{\\\"TempoCredit\\\":" + tempo.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\\\"IsGuideEnabled\\\":true}\"}}");
             return game;
         }
 

@@ -45,27 +45,29 @@ namespace YourBand.Tests
 
         string ServerList => Path.Combine(_ServerData, "YourBand", "Bundles_8.json");
 
-        /// <summary>The data folder as a run with the server left it: the server's list and covers.</summary>
-        void SeedLastRun()
+        /// <summary>The data folder as a run with the server left it: the server's list and covers; the device id if given.</summary>
+        void SeedLastRun(string device = null)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_Game.DataFile("Bundles.json")));
             File.Copy(ServerList, _Game.DataFile("Bundles.json"));
             foreach (var id in new[] { 1, 2, 3, 5, 6 }) File.WriteAllText(_Game.DataFile("8_" + id + ".jpg"), "cover");
-            _Game.Returning(",\"BundlesVersion\":8");
+            _Game.Returning(",\"BundlesVersion\":8", device);
         }
 
         [Fact]
-        public void SongList_IsRefreshedFromTheServer_WithCovers_AtStartAndByTheRefreshIcon()
+        public void SongList_IsRefreshedFromTheServer_WithCovers_AtStartAndByEachPressOfTheRefreshIcon()
         {
             string output = _Game.RunLive("until Bundles_UpdateFromServer | Success", "click #0", "until 8_3.jpg",
                 (Action)(() => File.WriteAllText(ServerList, File.ReadAllText(ServerList).Replace("Morning Walk", "Morning Run"))),
-                "press refresh-icon", "until Morning Run");
+                "press refresh-icon", "until Morning Run",
+                (Action)(() => File.WriteAllText(ServerList, File.ReadAllText(ServerList).Replace("Morning Run", "Morning Jog"))),
+                "press refresh-icon", "until Morning Jog");
 
             Assert.Equal(new[] { 1, 2, 3, 5, 6 }, JArray.Parse(File.ReadAllText(_Game.DataFile("Bundles.json"))).Select(b => (int)b["Id"]).OrderBy(i => i));
             Assert.Equal("placeholder cover 2", File.ReadAllText(_Game.DataFile("8_2.jpg")));
             Assert.Contains("Label \"Morning Walk\"", output);
             Assert.Matches("Texture \"file://.*/8_2.jpg\" \\[50,620", output);
-            Assert.Contains("Label \"Morning Run\"", Game.Last(output));
+            Assert.Contains("Label \"Morning Jog\"", Game.Last(output));
             Assert.DoesNotContain("refresh-icon(Refreshing)", Game.Last(output));
         }
 
@@ -143,8 +145,7 @@ namespace YourBand.Tests
         /// <summary>A returning player with a known device id and this game data.</summary>
         void Seed(string device, object dataGame)
         {
-            SeedLastRun();
-            File.WriteAllText(Path.Combine(_Game.Root, "pd", "PlayerPrefs.txt"), "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1,\"BundlesVersion\":8},\"Strings\":{\"DeviceUniqueId\":\"" + device + "\"}}");
+            SeedLastRun(device);
             File.WriteAllText(_Game.DataFile("Data_Game.json"), JObject.FromObject(dataGame).ToString());
         }
 
@@ -167,17 +168,22 @@ namespace YourBand.Tests
         }
 
         [Fact]
-        public void SongLeaderboard_ListsTheServersEntries_BesideTheLocalOnes_AndTheRowShowsTheBestRank()
+        public void SongLeaderboard_ListsTheServersEntries_BesideTheLocalOnes_ListingTheUsersOwnPlayOnce_AndTheRowShowsTheBestRank()
         {
-            Seed("dev-me", new { Feedback_Exceptions = new object[0], Leaderboard_Online_ToSend = new object[0] });
-            File.WriteAllText(_Game.DataFile("Leaderboard_Local.json"), "[{\"UniqueId\":\"l1\",\"BundleId\":1,\"Text\":\"Home band\",\"Value\":300,\"PlayedDevices\":[]}]");
+            Seed("dev-me", new { Feedback_Exceptions = new object[0], Leaderboard_Online_ToSend = new object[0], LoggedIn_User = new { id = "u1", Text = "Rostam" } });
+            File.WriteAllText(_Game.DataFile("Leaderboard_Local.json"), "[{\"UniqueId\":\"l1\",\"BundleId\":1,\"Text\":\"Home band\",\"Value\":300,\"PlayedDevices\":[]},"
+                + "{\"UniqueId\":\"r2\",\"BundleId\":1,\"Text\":\"Us\",\"Value\":500,\"PlayedDevices\":[{\"DeviceId\":1,\"User_Text\":\"Rostam\"}]}]");
             Api("Leaderboard_Save_2", Result("r1", "Rivals", 900, "dev-other"));
-            Api("Leaderboard_Save_2", Result("r2", "Us", 500, "dev-me"));
+            var us = Result("r2", "Us", 500, "dev-me");
+            us["BandResult"]["PlayerResults"][0]["UserText"] = "Rostam";
+            Api("Leaderboard_Save_2", us);
 
             string output = _Game.RunLive("click #0", "press refresh-icon", "until \"2nd\"", "click \"Textures/leader-board-icon\"", "until Home band", "click 1850 500");
 
             Assert.Matches("Label \"2nd\" \\[1250,300", output);
-            Assert.DoesNotContain("Box \"Rivals\"", output.Substring(0, output.LastIndexOf("> click")));
+            var local = output.Substring(0, output.LastIndexOf("> click"));
+            Assert.DoesNotContain("Box \"Rivals\"", local);
+            Assert.Single(Game.Last(local).Split('\n'), l => l.Contains("Box \"Us\""));
             var global = Game.Last(output);
             Assert.Matches("Box \"1\"[^\n]*\n[^\n]*Box \"Rivals\"[^\n]*\n[^\n]*Box \"900\"", global);
             Assert.Matches("Box \"2\"[^\n]*\n[^\n]*Box \"Us\"[^\n]*\n[^\n]*Box \"500\"", global);
@@ -203,13 +209,24 @@ namespace YourBand.Tests
         }
 
         [Fact]
-        public void PushRegistration_Completes_AndItsIdIsKept()
+        public void PushRegistration_GivesEachDeviceItsOwnId_CarriesTheSignedInUser_AndItsIdIsKept()
         {
-            string prefs = Path.Combine(_Game.Root, "pd", "PlayerPrefs.txt");
+            Seed("dev-me", new { Feedback_Exceptions = new object[0], Leaderboard_Online_ToSend = new object[0], LoggedIn_User = new { id = "u1", Text = "Rostam" } });
+            var other = new Game().Returning();
+            foreach (var s in _Game.Settings) other.Settings[s.Key] = s.Value;
+            Func<Game, string> id = g => (string)JObject.Parse(File.ReadAllText(Path.Combine(g.Root, "pd", "PlayerPrefs.txt")))["Strings"]["Notification_RegistrationId"];
+            var server = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(server);
+            try
+            {
+                foreach (var g in new[] { _Game, other }) g.RunLive((Func<bool>)(() => File.ReadAllText(Path.Combine(g.Root, "pd", "PlayerPrefs.txt")).Contains("Notification_RegistrationId")));
+            }
+            finally { Console.SetOut(console); }
 
-            _Game.RunLive((Func<bool>)(() => File.ReadAllText(prefs).Contains("Notification_RegistrationId")));
-
-            Assert.Equal("reg_gcm-reg-YOUR_GCM_SENDER_ID", (string)JObject.Parse(File.ReadAllText(prefs))["Strings"]["Notification_RegistrationId"]);
+            Assert.StartsWith("reg_gcm-reg-YOUR_GCM_SENDER_ID-", id(_Game));
+            Assert.NotEqual(id(_Game), id(other));
+            Assert.Contains("Notification_Register: " + id(_Game) + ", device dev-me, user u1", server.ToString());
         }
 
         [Fact]

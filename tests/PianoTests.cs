@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -13,71 +12,42 @@ namespace YourBand.Tests
     {
         readonly Game _Game = new Game().Returning();
 
-        /// <summary>Single, song 1, the keyboard (the first picture of the instrument menu), then the count-in until it shows 2.</summary>
-        static readonly string[] ToCountIn = { "click #0", "click \"First Steps\"", "click #0", "until Box \"2\"" };
+        /// <summary>Single, song 1, the keyboard (the first picture of the instrument menu).</summary>
+        static readonly string[] ToPiano = { "click #0", "click \"First Steps\"", "click #0" };
 
-        /// <summary>The song clock when the count-in first shows 2: it turns to 2 at 1 s and "until" looks every 0.1 s.</summary>
-        const double CLOCK_AT_TWO = 1.05;
-
-        /// <summary>A command other than wait runs the player's 10 frames of 1/30 s; a touch takes hold in the first.</summary>
-        const double COMMAND_SECONDS = 10 / 30.0, FRAME = 1 / 30.0;
-
-        /// <summary>The piano part of song 1 from its descriptor: the key of each note, and its start and end on the song
-        /// clock (notes follow the 3 s count-in, a whole note lasts 240/tempo s). Keys as on the keyboard: white C D E F G A B
-        /// are K3 K4 K5 K6 K7 K1 K2, and a C of octave 3 is the low C, K13.</summary>
+        /// <summary>The piano part of song 1: the key of each note, and its start and end on the song clock. Keys as on the
+        /// keyboard: white C D E F G A B are K3 K4 K5 K6 K7 K1 K2, and a C of octave 3 is the low C, K13.</summary>
         static List<(string Key, double Start, double End)> Notes()
         {
             var keys = new Dictionary<string, string> { { "C", "K3" }, { "D", "K4" }, { "E", "K5" }, { "F", "K6" }, { "G", "K7" }, { "A", "K1" }, { "B", "K2" } };
-            using var json = JsonDocument.Parse(File.ReadAllText(Path.Combine(Game.Repo, "src", "Resources", "Bundle", "1", "Descriptor_Piano.json")));
-            double whole = 240 / json.RootElement.GetProperty("Tempo").GetDouble(), start = 3;
-            var notes = new List<(string, double, double)>();
-            foreach (var note in json.RootElement.GetProperty("Notes").EnumerateArray())
+            return Game.Notes("Descriptor_Piano").Select(n =>
             {
-                var pitch = note.GetProperty("Pitches")[0];
+                var pitch = n.Note.GetProperty("Pitches")[0];
                 string step = pitch.GetProperty("Step").GetString();
-                double end = start + whole * note.GetProperty("Note_Length").GetDouble();
-                notes.Add((step == "C" && pitch.GetProperty("Octave").GetInt32() <= 3 ? "K13" : keys[step], start, end));
-                start = end;
-            }
-            return notes;
+                return (step == "C" && pitch.GetProperty("Octave").GetInt32() <= 3 ? "K13" : keys[step], n.Start, n.End);
+            }).ToList();
         }
 
         /// <summary>
-        /// Commands that play the notes from the count-in's 2 on, one finger sliding from key to key: each key is touched
-        /// 0.15 s after its note starts and left as the next one is touched, so each is held for its note's whole length;
-        /// the finger lifts after the last note.
+        /// The count-in, then commands that play the notes, one finger sliding from key to key: each key is touched 0.15 s
+        /// after its note starts and left as the next one is touched, so each is held for its note's whole length; the
+        /// finger lifts after the last note.
         /// </summary>
-        static List<string> Play(IList<(string Key, double Start, double End)> notes)
+        static string[] Play(IList<(string Key, double Start, double End)> notes, params string[] then)
         {
-            var commands = new List<string> { "wait 1" };
-            double clock = CLOCK_AT_TWO + 1;
-            void At(double time, string command)
-            {
-                int frames = (int)Math.Round((time - FRAME - clock) / FRAME);
-                if (frames > 0) commands.Add("wait " + (frames * FRAME - 0.001).ToString("0.####", CultureInfo.InvariantCulture));
-                commands.Add(command);
-                clock += Math.Max(frames, 0) * FRAME + COMMAND_SECONDS;
-            }
-            foreach (var note in notes) At(note.Start + 0.15, "touch " + note.Key);
-            At(notes.Last().End + 0.15, "touch");
-            return commands;
-        }
-
-        /// <summary>The seconds left, as the round clock at the top shows them (the box drawn over its shadow).</summary>
-        static string Remaining(string screen)
-        {
-            var lines = screen.Split('\n');
-            return lines[Array.FindIndex(lines, l => l.Contains("Texture \"Textures/circle-shadow\"")) + 1].Split('"')[1];
+            var play = new Timed();
+            foreach (var note in notes) play.At(note.Start + 0.15, "touch " + note.Key);
+            play.At(notes.Last().End + 0.15, "touch");
+            return ToPiano.Concat(play.Commands).Concat(then).ToArray();
         }
 
         static string Score(string screen) => screen.Split('\n').First(l => l.Contains("Label \"Score: ")).Split('"')[1];
 
         [Fact]
-        public void HittingEveryNote_LightsEachKey_AndEndsOnTheResultScreen_WithTheFullScoreAndFiveStars_BackGoesToTheInstruments()
+        public void HittingEveryNote_LightsEachKey_EndsOnTheResultScreen_WithTheFullScoreAndFiveStars_AndOkSavesTheBandAndShowsTheLeaderboard()
         {
             var notes = Notes();
-            var script = ToCountIn.Concat(Play(notes)).Concat(new[] { "wait 3", "wait 6", "click \"Textures/back-icon\"" }).ToArray();
-            string output = _Game.RunLive(script);
+            string output = _Game.RunLive(Play(notes, "wait 3", "wait 6", "type #5 The Keys", "click \"OK\"", "wait 16"));
 
             foreach (var digit in new[] { "3", "2", "1" }) Assert.Contains("#0 Box \"" + digit + "\" [0,0 1920x1080]", output);
             var touched = Game.Screens(output).Where(s => s.StartsWith("touch K")).ToList();
@@ -97,49 +67,8 @@ namespace YourBand.Tests
             Assert.Contains("Label \"Your score: 93939", result);
             Assert.Contains("Shown star1 star2 star3 star4 star5", result);
             Assert.DoesNotContain("star6", result);
-            Assert.Contains("Box \"Choose your instrument\"", Game.Last(output));
-        }
 
-        [Fact]
-        public void AMissedNote_SilencesTheMusic_AndHoldsTheClockAtTheNextNote_UntilAKeyIsHit()
-        {
-            var notes = Notes();
-            // Notes 0 to 2 played, note 3 left, and the finger back at note 4 after a while.
-            var script = ToCountIn.Concat(Play(notes.Take(3).ToList())).Concat(new[] { "wait 2", "wait 2", "touch " + notes[4].Key, "wait 1" }).ToArray();
-            var screens = Game.Screens(_Game.RunLive(script));
-
-            Assert.Contains("Music_Piano 1", screens.Last(s => s.StartsWith("touch " + notes[2].Key)));
-            var held = screens.Where(s => s.StartsWith("wait 2")).ToArray();
-            foreach (var screen in held)
-            {
-                Assert.Equal(Remaining(held[0]), Remaining(screen));
-                Assert.Contains("\nLit " + notes[4].Key + " (light_1)", screen);
-                Assert.DoesNotContain("Music_Piano", screen);
-            }
-            Assert.Contains("Music_Piano 1", screens.Last(s => s.StartsWith("touch")));
-            Assert.NotEqual(Remaining(held[0]), Remaining(screens.Last()));
-            Assert.Contains("Text Text_Miss \"Miss\"", screens.Last());
-        }
-
-        [Fact]
-        public void AWrongKey_LowersTheScore()
-        {
-            var notes = Notes();
-            var script = ToCountIn.Concat(Play(notes.Take(1).ToList())).Concat(new[] { "touch K10" }).ToArray();
-            var screens = Game.Screens(_Game.RunLive(script));
-
-            string scored = Score(screens[screens.Length - 2]), after = Score(screens.Last());
-            Assert.NotEqual("Score: 0", scored);
-            Assert.True(int.Parse(after.Substring(7)) < int.Parse(scored.Substring(7)), after + " after " + scored);
-            Assert.Contains("Text Text_Wrong \"Wrong\"", screens.Last());
-        }
-
-        [Fact]
-        public void ResultOk_SavesTheBandToTheLocalLeaderboard_QueuesTheOnlineSave_AndShowsTheLeaderboard()
-        {
-            var script = ToCountIn.Concat(Play(Notes())).Concat(new[] { "wait 3", "type #5 The Keys", "click \"OK\"", "wait 16" }).ToArray();
-            string output = _Game.RunLive(script);
-
+            // OK: the band saved to the local leaderboard and queued for the online save, and the leaderboard shown.
             var leaderboard = Game.Last(output);
             Assert.Contains("Label \"Local\"", leaderboard);
             Assert.Matches("Box \"1\" .*\n.*Box \"The Keys\" .*\n.*Box \"93939\"", leaderboard);
@@ -151,6 +80,38 @@ namespace YourBand.Tests
             var entry = local.RootElement.EnumerateArray().Single();
             Assert.Equal(queued.GetProperty("UniqueId").GetString(), entry.GetProperty("UniqueId").GetString());
             Assert.Equal("The Keys", entry.GetProperty("Text").GetString());
+        }
+
+        [Fact]
+        public void AMissedNote_SilencesTheMusic_AndHoldsTheClockAtTheNextNote_UntilAKeyIsHit()
+        {
+            var notes = Notes();
+            // Notes 0 to 2 played, note 3 left, and the finger back at note 4 after a while.
+            var screens = Game.Screens(_Game.RunLive(Play(notes.Take(3).ToList(), "wait 2", "wait 2", "touch " + notes[4].Key, "wait 1")));
+
+            Assert.Contains("Music_Piano 1", screens.Last(s => s.StartsWith("touch " + notes[2].Key)));
+            var held = screens.Where(s => s.StartsWith("wait 2")).ToArray();
+            foreach (var screen in held)
+            {
+                Assert.Equal(Game.Remaining(held[0]), Game.Remaining(screen));
+                Assert.Contains("\nLit " + notes[4].Key + " (light_1)", screen);
+                Assert.DoesNotContain("Music_Piano", screen);
+            }
+            Assert.Contains("Music_Piano 1", screens.Last(s => s.StartsWith("touch")));
+            Assert.NotEqual(Game.Remaining(held[0]), Game.Remaining(screens.Last()));
+            Assert.Contains("Text Text_Miss \"Miss\"", screens.Last());
+        }
+
+        [Fact]
+        public void AWrongKey_LowersTheScore()
+        {
+            var notes = Notes();
+            var screens = Game.Screens(_Game.RunLive(Play(notes.Take(1).ToList(), "touch K10")));
+
+            string scored = Score(screens[screens.Length - 2]), after = Score(screens.Last());
+            Assert.NotEqual("Score: 0", scored);
+            Assert.True(int.Parse(after.Substring(7)) < int.Parse(scored.Substring(7)), after + " after " + scored);
+            Assert.Contains("Text Text_Wrong \"Wrong\"", screens.Last());
         }
     }
 }

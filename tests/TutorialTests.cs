@@ -13,36 +13,33 @@ namespace YourBand.Tests
         public void TutorialFromTheOptions_LeadsToThePiano_WaitsForContinueK5AndK3_AtTempo1_ThenSetsFirstTimeAndEnablesTheMenu()
         {
             // A returning player who plays at tempo x1.5 asks for the tutorial again.
-            Directory.CreateDirectory(Path.Combine(_Game.Root, "pd"));
-            File.WriteAllText(Path.Combine(_Game.Root, "pd", "PlayerPrefs.txt"),
-                "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1},\"Strings\":{\"GamePlayOption\":\"{\\\"TempoCredit\\\":1.5,\\\"IsGuideEnabled\\\":true}\"}}");
+            _Game.Returning(tempo: 1.5);
             var screens = Game.Screens(_Game.RunLive("click \"Textures/about-icon\"", "click \"How to play\"", "click \"Play the tutorial\"",
                 "click #0", "click \"First Steps\"", "click #2", "click #0", "wait 6", "click \"Continue\"", "wait 1", "click \"Continue\"",
                 "touch K1", "touch", "wait 1", "touch K1", "touch K5", "touch", "touch K5", "touch", "wait 1", "touch K3", "touch", "touch K3", "touch",
                 "wait 1", "click \"Continue\"", "wait 1"));
-            string Screen(string command, int nth = 0) => screens.Where(s => s.StartsWith(command)).ElementAt(nth);
 
             // The play-mode menu: the arrow and hint at Single, nothing else; the song list holds song 1 alone; the
             // instrument menu takes the keyboard alone.
-            var playMode = Screen("click \"Play the tutorial\"");
+            var playMode = Game.Screen(screens, "click \"Play the tutorial\"");
             Assert.Contains("Label \"Touch Single to play alone\"", playMode);
             Assert.Contains("Image HowTo_Arrow at ", playMode);
             Assert.DoesNotContain("Textures/about-icon", playMode);
-            Assert.Contains("Label \"Choose a song\"", Screen("click #0"));
-            Assert.DoesNotContain("International", Screen("click #0"));
-            Assert.Contains("Label \"Choose the keyboard\"", Screen("click \"First Steps\""));
-            Assert.Contains("Box \"Choose your instrument\"", Screen("click #2"));
+            Assert.Contains("Label \"Choose a song\"", Game.Screen(screens, "click #0"));
+            Assert.DoesNotContain("International", Game.Screen(screens, "click #0"));
+            Assert.Contains("Label \"Choose the keyboard\"", Game.Screen(screens, "click \"First Steps\""));
+            Assert.Contains("Box \"Choose your instrument\"", Game.Screen(screens, "click #2"));
 
             // The piano: the clock stops at each step; Continue turns the boards, then any key, K5 twice and K3 twice go on.
-            Assert.Contains("Label \"Welcome to Your Band!", Screen("wait 6"));
-            Assert.Contains("Label \"The bars falling", Screen("click \"Continue\""));
-            Assert.Contains("Label \"Now touch the lit key", Screen("click \"Continue\"", 1));
-            var waitK5 = Screen("wait 1", 1);
+            Assert.Contains("Label \"Welcome to Your Band!", Game.Screen(screens, "wait 6"));
+            Assert.Contains("Label \"The bars falling", Game.Screen(screens, "click \"Continue\""));
+            Assert.Contains("Label \"Now touch the lit key", Game.Screen(screens, "click \"Continue\"", 1));
+            var waitK5 = Game.Screen(screens, "wait 1", 1);
             Assert.Contains("\nLit K5 ", waitK5);
-            Assert.Equal(DrumGuitarTests.Remaining(waitK5), DrumGuitarTests.Remaining(Screen("touch K1", 1)));
+            Assert.Equal(Game.Remaining(waitK5), Game.Remaining(Game.Screen(screens, "touch K1", 1)));
             Assert.DoesNotContain("Pitch", string.Concat(screens));
-            Assert.Contains("\nLit K3 ", Screen("wait 1", 2));
-            var end = Screen("wait 1", 3);
+            Assert.Contains("\nLit K3 ", Game.Screen(screens, "wait 1", 2));
+            var end = Game.Screen(screens, "wait 1", 3);
             Assert.Contains("Label \"Well done!", end);
             Assert.Contains("Button \"Continue\"", end);
 

@@ -22,11 +22,16 @@ namespace BLL
 		public List<LeaderboardItem_PlayedDevice> PlayedDevices { get; set; }
 
 		/// <summary>
-		/// Equality uses UniqueId alone and throws if this item's UniqueId or other is null.
+		/// Equality and the hash code use UniqueId alone and throw if this item's UniqueId or other is null.
 		/// </summary>
 		public bool Equals(Service_Data_LeaderboardItem other)
 		{
 			return UniqueId.Equals(other.UniqueId);
+		}
+
+		public override int GetHashCode()
+		{
+			return UniqueId.GetHashCode();
 		}
 	}
 

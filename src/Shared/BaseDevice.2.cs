@@ -368,6 +368,7 @@ namespace Shared
                         }
 
                         Menubar_Tempocreditslider.value = _Playgame_Option.TempoCredit;
+                        Menubar_Guideline.isOn = _Playgame_Option.IsGuideEnabled;
                     }
 
                     if (GamePlayMode == GamePlayModes.Multiplayer_Shared_Server && _IsHostOnly())

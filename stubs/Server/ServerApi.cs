@@ -141,6 +141,7 @@ namespace YourBand.Server
         {
             var id = "reg_" + arg.Handle;
             _Registrations[id] = arg;
+            Console.WriteLine("Notification_Register: " + id + ", device " + arg.DeviceId + ", user " + arg.UserId);
             return new Notification_Register_Return { RegistrationId = id };
         }
 

@@ -40,15 +40,13 @@ namespace UnityEngine
         public static List<string> OpenedUrls { get; } = new List<string>();
         public static List<string> LogLines { get; } = new List<string>();
         public static bool QuitRequested { get; set; }
-        /// <summary>Layer names to indices for LayerMask.NameToLayer (Unity's built-in layers preset).</summary>
-        public static Dictionary<string, int> Layers { get; } = new Dictionary<string, int> { { "Default", 0 }, { "TransparentFX", 1 }, { "Ignore Raycast", 2 }, { "Water", 4 }, { "UI", 5 } };
+        /// <summary>Layer names to indices for LayerMask.NameToLayer (the project's named layers, set by the host).</summary>
+        public static Dictionary<string, int> Layers { get; } = new Dictionary<string, int>();
         /// <summary>What Debug.isDebugBuild answers (false: a release build).</summary>
         public static bool DebugBuild { get; set; }
 
         /// <summary>A GameObject outside the scene (a prefab asset): not found, not updated, never awoken; Instantiate clones it into the scene.</summary>
         public static GameObject NewAsset(string name) => new GameObject(name, false) { _Asset = true };
-
-        public static void SetScreen(int width, int height) { Screen._Width = width; Screen._Height = height; }
 
         /// <summary>While true, Awake of added components waits; setting false runs the waiting ones in order.</summary>
         public static bool BuildingScene
@@ -71,7 +69,7 @@ namespace UnityEngine
         public static void Touch(params Vector2[] screenPoints) => Input._SetTouches(screenPoints ?? new Vector2[0]);
         #endregion
 
-        /// <summary>Runs one frame: Start, Update, coroutines, OnGUI, destroys, then a pending scene load.</summary>
+        /// <summary>Runs one frame: Start, Update, coroutines, LateUpdate (animators), OnGUI, destroys, then a pending scene load.</summary>
         public static void Frame()
         {
             Time._Time += FrameStep; Time.deltaTime = FrameStep; Time.frameCount++;
@@ -87,6 +85,8 @@ namespace UnityEngine
                 else if (co._Wait == null || co._Wait()) Step(co);
                 if (co._Done) _Coroutines.Remove(co);
             }
+            foreach (var b in behaviours)
+                if (!b._Destroyed && b._Started && b.isActiveAndEnabled) Call(b, "LateUpdate");
             var recorded = new List<GuiControl>();
             GUI._Begin(recorded);
             foreach (var b in Behaviours())
@@ -332,7 +332,6 @@ namespace UnityEngine
         public static bool isDebugBuild => EngineHost.DebugBuild;
         private static void Add(string s) { lock (EngineHost.LogLines) EngineHost.LogLines.Add(s); }
         public static void Log(object message) => Add(message?.ToString() ?? "Null");
-        public static void LogWarning(object message) => Add(message?.ToString() ?? "Null");
         public static void LogError(object message) => Add(message?.ToString() ?? "Null");
         public static void LogException(Exception exception) => Add(exception.ToString());
     }

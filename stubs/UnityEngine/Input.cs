@@ -26,20 +26,16 @@ namespace UnityEngine
         private static HashSet<KeyCode> _Keys = new HashSet<KeyCode>();
         private static readonly List<Touch> _Touches = new List<Touch>();
 
-        public static Vector3 mousePosition { get; private set; }
         public static bool GetKeyUp(KeyCode key) => _Keys.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => _Keys.Contains(key);
         /// <summary>A click holds and releases button 0 within its frame.</summary>
         public static bool GetMouseButton(int button) => button == 0 && _Click != null;
         public static bool GetMouseButtonUp(int button) => button == 0 && _Click != null;
         public static int touchCount => _Touches.Count;
         public static Touch[] touches => _Touches.ToArray();
-        public static Touch GetTouch(int index) => _Touches[index];
 
         internal static void _BeginFrame()
         {
             _Click = _PendingClick; _PendingClick = null;
-            if (_Click != null) mousePosition = new Vector3(_Click.Value.x, Screen.height - _Click.Value.y, 0);
             _Typed = new Dictionary<int, string>(_PendingTyped); _PendingTyped.Clear();
             _Keys = new HashSet<KeyCode>(_PendingKeys); _PendingKeys.Clear();
         }
@@ -69,7 +65,6 @@ namespace UnityEngine
         internal static void _Reset()
         {
             _PendingClick = _Click = null; _PendingTyped.Clear(); _Typed.Clear(); _PendingKeys.Clear(); _Keys.Clear(); _Touches.Clear();
-            mousePosition = Vector3.zero;
         }
     }
 
@@ -99,13 +94,12 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
-        /// <summary>Hits the first enabled collider (object creation order) of an active object whose ScreenRect contains the ray origin.</summary>
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        /// <summary>Hits the first enabled collider (object creation order) of an active object whose ScreenRect contains the ray origin, on the default raycast layers.</summary>
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             var p = new Vector2(ray.origin.x, ray.origin.y);
             var c = EngineHost.FindAll(typeof(Collider)).Cast<Collider>()
-                .FirstOrDefault(k => k.enabled && (layerMask & (1 << k.gameObject.layer)) != 0 && k.ScreenRect.Contains(p));
+                .FirstOrDefault(k => k.enabled && (DefaultRaycastLayers & (1 << k.gameObject.layer)) != 0 && k.ScreenRect.Contains(p));
             hitInfo = c == null ? default(RaycastHit) : new RaycastHit { collider = c, point = ray.origin };
             return c != null;
         }

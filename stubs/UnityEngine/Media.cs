@@ -19,7 +19,6 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; time = 0; }
         public void Pause() => isPlaying = false;
-        public void UnPause() => isPlaying = true;
         public void Stop() { isPlaying = false; time = 0; }
     }
 
@@ -48,11 +47,8 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => _Parameters[name] = value;
         public float GetFloat(string name) => _Parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
         public void SetFloat(string name, float value) => _Parameters[name] = value;
-        public int GetInteger(string name) => _Parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
-        public void SetInteger(string name, int value) => _Parameters[name] = value;
-        /// <summary>A trigger stays set until ResetTrigger (no state machine consumes it).</summary>
+        /// <summary>A trigger stays set (no state machine consumes it).</summary>
         public void SetTrigger(string name) => _Parameters[name] = true;
-        public void ResetTrigger(string name) => _Parameters[name] = false;
         internal override void _AfterClone() => _Parameters = new Dictionary<string, object>(_Parameters);
     }
 
