@@ -25,6 +25,9 @@ namespace YourBand.Tests
 
         public string DataFile(string name) => Path.Combine(Root, "Your Band", "Data", name);
 
+        /// <summary>The PlayerPrefs file in the persistent data path.</summary>
+        public string PrefsFile => Path.Combine(Root, "pd", "PlayerPrefs.txt");
+
         /// <summary>The repository's root folder.</summary>
         public static string Repo => Path.GetDirectoryName(Here());
 
@@ -40,7 +43,7 @@ namespace YourBand.Tests
             if (device != null) strings.Add("\"DeviceUniqueId\":\"" + device + "\"");
             if (tempo != 1) strings.Add("\"GamePlayOption\":\"{\\\"TempoCredit\\\":" + tempo.ToString(CultureInfo.InvariantCulture) + ",\\\"IsGuideEnabled\\\":true}\"");
             Directory.CreateDirectory(Path.Combine(Root, "pd"));
-            File.WriteAllText(Path.Combine(Root, "pd", "PlayerPrefs.txt"), "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1" + ints + "},\"Strings\":{" + string.Join(",", strings) + "}}");
+            File.WriteAllText(PrefsFile, "{\"Ints\":{\"First_Time\":1,\"LanguageId\":1" + ints + "},\"Strings\":{" + string.Join(",", strings) + "}}");
             return this;
         }
 

@@ -48,7 +48,7 @@ namespace YourBand.Tests
             foreach (var url in new[] { "https://facebook.example/yourband", "mailto:feedback@support.example", "https://store.example/yourband", "https://video.example/yourband" })
                 Assert.Contains("URL " + url, output);
             Assert.Contains("Touch Single to play alone", Game.Last(output));
-            Assert.DoesNotContain("First_Time", File.ReadAllText(Path.Combine(_Game.Root, "pd", "PlayerPrefs.txt")));
+            Assert.DoesNotContain("First_Time", File.ReadAllText(_Game.PrefsFile));
         }
 
         [Fact]

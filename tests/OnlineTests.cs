@@ -214,13 +214,13 @@ namespace YourBand.Tests
             Seed("dev-me", new { Feedback_Exceptions = new object[0], Leaderboard_Online_ToSend = new object[0], LoggedIn_User = new { id = "u1", Text = "Rostam" } });
             var other = new Game().Returning();
             foreach (var s in _Game.Settings) other.Settings[s.Key] = s.Value;
-            Func<Game, string> id = g => (string)JObject.Parse(File.ReadAllText(Path.Combine(g.Root, "pd", "PlayerPrefs.txt")))["Strings"]["Notification_RegistrationId"];
+            Func<Game, string> id = g => (string)JObject.Parse(File.ReadAllText(g.PrefsFile))["Strings"]["Notification_RegistrationId"];
             var server = new StringWriter();
             var console = Console.Out;
             Console.SetOut(server);
             try
             {
-                foreach (var g in new[] { _Game, other }) g.RunLive((Func<bool>)(() => File.ReadAllText(Path.Combine(g.Root, "pd", "PlayerPrefs.txt")).Contains("Notification_RegistrationId")));
+                foreach (var g in new[] { _Game, other }) g.RunLive((Func<bool>)(() => File.ReadAllText(g.PrefsFile).Contains("Notification_RegistrationId")));
             }
             finally { Console.SetOut(console); }
 

@@ -46,7 +46,7 @@ namespace YourBand.Tests
             // Continue at the end: the play-mode menu with all its buttons, First_Time set, the player's tempo kept.
             Assert.Contains("Textures/about-icon", screens.Last());
             Assert.DoesNotContain("Touch Single to play alone", screens.Last());
-            var prefs = File.ReadAllText(Path.Combine(_Game.Root, "pd", "PlayerPrefs.txt"));
+            var prefs = File.ReadAllText(_Game.PrefsFile);
             Assert.Contains("\"First_Time\":1", prefs);
             Assert.Contains("1.5", prefs);
         }

@@ -298,9 +298,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        internal static int _Width = 1920, _Height = 1080;
-        public static int width => _Width;
-        public static int height => _Height;
+        public static int width => 1920;
+        public static int height => 1080;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 
