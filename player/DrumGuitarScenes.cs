@@ -12,7 +12,8 @@ namespace Player
         /// <summary>
         /// A kit over the screen as Drum.cs places its guide markers (local to "Shadows", which maps them onto
         /// the screen): cymbals K8 K7 top left, K6 top right; drums K4 K3 left, K2 K1 right; the kick K5 at the
-        /// bottom. Each pad's "set" object (what Drum_Key wobbles) is made before the pads wake.
+        /// bottom. Each pad's "set" object (what Drum_Key wobbles) is made before the pads wake; a cymbal pad has
+        /// the Rigidbody that Drum_Key turns.
         /// </summary>
         static void Device_Drum()
         {
@@ -27,6 +28,7 @@ namespace Player
             int[,] centres = { { 1549, 411 }, { 1183, 630 }, { 693, 605 }, { 443, 493 }, { 920, 103 }, { 1507, 823 }, { 386, 773 }, { 135, 635 } };
             for (int i = 0; i < 8; i++)
                 Device_Key<Drum_Key>("K" + (i + 1), new Rect(centres[i, 0] - 120, centres[i, 1] - 90, 240, 180));
+            foreach (var cymbal in new[] { "K6", "K7", "K8" }) GameObject.Find(cymbal).AddComponent<Rigidbody>();
             drum.GuideLine_Prefab = EngineHost.NewAsset("GuideLine");
             drum.GuideLine_Prefab.AddComponent<Renderer>();
         }

@@ -2,8 +2,8 @@ using UnityEngine;
 using Shared;
 
 /// <summary>
-/// Per-pad animation and hit colouring. Drums wobble their scale; cymbals (names starting with "c")
-/// wobble their rotation.
+/// Per-pad animation and hit colouring. Drums wobble their scale; cymbals (set names starting with
+/// "c") wobble their rotation.
 /// </summary>
 public class Drum_Key : BaseDeviceObject_Script
 {
@@ -62,7 +62,7 @@ public class Drum_Key : BaseDeviceObject_Script
 
     private void Awake()
     {
-        if (gameObject.name.StartsWith("c"))
+        if (_GetSetName(gameObject.name).StartsWith("c"))
         {
             _isIt_drum = false;
         }
@@ -227,10 +227,12 @@ public class Drum_Key : BaseDeviceObject_Script
             _ActiveDevice.Device_WrongKey_Pressed(gameObject.name);
         }
 
-        // Any hit, right or wrong, restarts the animation if input was allowed.
+        // Any hit, right or wrong, restarts the animation if input was allowed; a release of an
+        // earlier hit no longer applies.
         if (next_click_allowance)
         {
             next_click_allowance = false;
+            rotation_back_allowance = false;
             _time_moved = Time.time;
         }
         return output;

@@ -129,7 +129,9 @@ public class Guitar_Key : BaseDeviceObject_Script
         }
         if (next_click_allowance)
         {
+            // A release of an earlier hit no longer applies.
             next_click_allowance = false;
+            vibration_back_allowance = false;
             i = 2;
         }
         return success;

@@ -75,6 +75,7 @@ namespace YourBand.Tests
         public void FreeSong_Downloads_BackCancels_DeleteRemovesIt_AndTheDownloadedSongLoads()
         {
             SeedLastRun();
+            _Game.Returning(",\"BundlesVersion\":8,\"lastSongId\":2");
             _Server.Song_Pause = TimeSpan.FromSeconds(3);
             string song = _Game.DataFile("8_2.unity3d");
 
@@ -85,8 +86,14 @@ namespace YourBand.Tests
                 "click \"Morning Walk\"", "until Delete-icon", "click \"Morning Walk\"", "click 250 850", "until Device_Piano");
 
             var screens = output.Split("> ");
+            // Continue (the last song, at the top) is offered only while that song is downloaded.
+            const string Continue = "Label \"Morning Walk\" [600,5 ";
+            int deleted = Array.FindIndex(screens, s => s.StartsWith("click \"Textures/Delete-icon\""));
+            Assert.DoesNotContain(Continue, Game.Screen(screens, "click #0"));
+            Assert.Contains(Continue, screens[deleted - 1]);
+            Assert.DoesNotContain(Continue, screens[deleted]);
             Assert.Contains("Window \"Your Band\"", screens.First(s => s.Contains("50 %")));
-            Assert.Matches("Label \"Download\" \\[1250,620", screens.First(s => s.StartsWith("click \"Textures/Delete-icon\"")));
+            Assert.Matches("Label \"Download\" \\[1250,620", screens[deleted]);
             Assert.Contains("Loading", output);
             Assert.Contains("Device_Piano", Game.Last(output));
             Assert.True(File.Exists(song));

@@ -16,7 +16,7 @@ namespace YourBand.Tests
         static readonly string[] ToPiano = { "click #0", "click \"First Steps\"", "click #0" };
 
         /// <summary>The piano part of song 1: the key of each note, and its start and end on the song clock. Keys as on the
-        /// keyboard: white C D E F G A B are K3 K4 K5 K6 K7 K1 K2, and a C of octave 3 is the low C, K13.</summary>
+        /// keyboard: white C D E F G A B are K3 K4 K5 K6 K7 K1 K2, and a C of octave 5 is the high C, K13.</summary>
         static List<(string Key, double Start, double End)> Notes()
         {
             var keys = new Dictionary<string, string> { { "C", "K3" }, { "D", "K4" }, { "E", "K5" }, { "F", "K6" }, { "G", "K7" }, { "A", "K1" }, { "B", "K2" } };
@@ -24,7 +24,7 @@ namespace YourBand.Tests
             {
                 var pitch = n.Note.GetProperty("Pitches")[0];
                 string step = pitch.GetProperty("Step").GetString();
-                return (step == "C" && pitch.GetProperty("Octave").GetInt32() <= 3 ? "K13" : keys[step], n.Start, n.End);
+                return (step == "C" && pitch.GetProperty("Octave").GetInt32() >= 5 ? "K13" : keys[step], n.Start, n.End);
             }).ToList();
         }
 

@@ -355,8 +355,8 @@ namespace BLL
                 {
                     if (e.Result.BestRecords != null) LogManager.Log(e.Result.BestRecords.Select(a1 => string.Format("{0}, {1}, {2}", a1.BundleId, a1.Value, a1.RankN)).ToSeperated("\n"));
                     Bundles_UpdateBestRecords(e.Result.BestRecords);
-                    _Bundles_UpdateBestRecords_FromServer_AzureRequestReturn = null;
                 }
+                _Bundles_UpdateBestRecords_FromServer_AzureRequestReturn = null;
             }
             // Notification Register
             var g = _Notification_Register_ARR;
@@ -372,10 +372,10 @@ namespace BLL
                             LogManager.Log(string.Format("Notif_Register RegId: {0}", g.Result.RegistrationId));
                             PlayerPrefs.SetString(PlayerPrefs_Keys.Notification_RegistrationId.ToString(), g.Result.RegistrationId);
                             PlayerPrefs.Save();
-                            _Notification_Register_ARR = null;
                         }
 
                     }
+                    _Notification_Register_ARR = null;
                 }
             }
         }

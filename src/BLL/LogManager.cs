@@ -136,7 +136,10 @@ namespace BLL
 					}
 					DataManager.Data_Game_Actions(data =>
 						{
-							data.Feedback_Exceptions.Clear();
+							if (data.Feedback_Exceptions != null)
+							{
+								data.Feedback_Exceptions.Clear();
+							}
 							return true;
 						});
 				}

@@ -275,7 +275,8 @@ namespace Devices
 
             foreach (GuideLineData feData in data)
             {
-                foreach (PitchDescriptor feData_Pitch in from a1 in feData.Note.Pitches where !feData.Note.IsEmptyPitch(a1) select a1)
+                // A pitch that maps to no pad (null or empty name) gets no marker.
+                foreach (PitchDescriptor feData_Pitch in from a1 in feData.Note.Pitches where !feData.Note.IsEmptyPitch(a1) && !string.IsNullOrEmpty(Device_DeviceObject_Name_ByNote(a1, feData.Note)) select a1)
                 {
                     // A marker is identified by its note and pitch pair, so it is reused across
                     // frames instead of recreated.
@@ -284,8 +285,6 @@ namespace Devices
                     {
                         real = new GuideLine();
                         _GuideLines.Add(real);
-                        // First throws if the pitch maps to no key (null, empty or an unknown
-                        // name).
                         real.Key = (from a1 in _GuideLines_Keys where a1.KeyName == Device_DeviceObject_Name_ByNote(feData_Pitch, feData.Note) select a1).First();
                         real.Pos = real.Key.Pos_Zero;
 

@@ -136,6 +136,11 @@ namespace Devices
                     Touch = Input.touches[ti]
                 });
             }
+            // A mouse, on a device without touches, is the pointer -1 while its button is held.
+            if (Input.touchCount == 0 && Input.GetMouseButton(0))
+            {
+                posToCheck.Add(new PointerData() { Id = -1, Position = Input.mousePosition });
+            }
             // Pointers gone this frame get one more frame as -1 if they were pressed, so the
             // release still reaches PressState.
             foreach (KeyValuePair<int, PointerData> queuesData_HistoryItem in (from a in pointersData_History where !posToCheck.Select(b => b.Id).Contains(a.Key) select a).ToList())

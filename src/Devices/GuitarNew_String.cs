@@ -55,6 +55,11 @@ namespace Devices
                     Touch = Input.touches[ti]
                 });
             }
+            // A mouse, on a device without touches, is the pointer -1 while its button is held.
+            if (Input.touchCount == 0 && Input.GetMouseButton(0))
+            {
+                posToCheck.Add(new PointerData() { Id = -1, Position = Input.mousePosition });
+            }
             // A pressed pointer that disappears is kept one frame as -1 so the release can be
             // reported.
             foreach (KeyValuePair<int, PointerData> queuesData_HistoryItem in (from a in pointersData_History where !posToCheck.Select(b => b.Id).Contains(a.Key) select a).ToList())

@@ -90,9 +90,9 @@ namespace Devices
             {
                 key += "#";
             }
-            // Any C at octave 3 or below maps to the single low C key K13, even if sharp, because
-            // the key is overwritten after the "#" is added.
-            if (pitch.Step == "C" && pitch.Octave <= 3)
+            // Any C at octave 5 or above maps to the single high C key K13 (right of B), even if
+            // sharp, because the key is overwritten after the "#" is added.
+            if (pitch.Step == "C" && pitch.Octave >= 5)
             {
                 key = "C-";
             }

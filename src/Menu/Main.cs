@@ -65,6 +65,10 @@ namespace Menu
                 (_ActiveMenu as Menu_SelectSong).Refresh_Data();
             }
         }
+        private void OnDestroy()
+        {
+            BLL.StoreManager.OnGoodBalanceChanged -= _OnGoodBalanceChanged;
+        }
         void Start()
         {
             try

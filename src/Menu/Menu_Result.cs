@@ -258,10 +258,11 @@ namespace Menu
 								}
 								else
 								{
-									// After three attempts the entry is queued for later sending,
+									// After three attempts, once no reply is awaited or the last
+									// has had its 7 seconds, the entry is queued for later sending,
 									// and a result with a null Leaderboard is made so the screen
 									// still ends.
-									if (CountTry > 2)
+									if (CountTry > 2 && (ARR.Count == 0 || Time.time - LastTry > 7f))
 									{
 										// store
 										DataManager.Data_Game_Actions(data =>

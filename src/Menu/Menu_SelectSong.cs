@@ -118,7 +118,7 @@ namespace Menu
             _Default_Pic = Resources.Load<Texture>("Textures/Default Cover");
             lastSong_Bundle = null;
             // The last played bundle is looked up once here. The Continue button shows only if
-            // that id still exists in the bundle data.
+            // that id still exists in the bundle data and the song is downloaded.
             if (PlayerPrefs.GetInt(PlayerPrefs_Keys.lastSongId.ToString()) > 0)
             {
                 DataManager.Bundles_Actions((data) =>
@@ -500,7 +500,7 @@ namespace Menu
                                     menu_W2.Local = data_Local_Take;
                                     Main.Instance.Load(new Menu_Leaderboard() { Data = menu_W2 });
                                 }
-                                else if (menu_W1_CountTry > 2)
+                                else if (menu_W1_CountTry > 2 && (menu_W1_ARR_1.Count == 0 || Time.time - menu_W1_LastTry > 7f))
                                 {
                                     menu_W1_OnlineR = new Service_API_Leaderboard_Save_Return() { Leaderboard = null };
                                 }
@@ -733,7 +733,7 @@ namespace Menu
 
             #region Continue last song button
             // This is drawn after the scroll view, in the header area above the list.
-            if (lastSong_Bundle != null && !HowToPlay)
+            if (lastSong_Bundle != null && lastSong_Bundle.IsDownloaded() && !HowToPlay)
             {
                 GUI.DrawTexture(new Rect(400 * Constants.Scale.x, 5 * Constants.Scale.y, 150 * Constants.Scale.x, 150 * Constants.Scale.y), Bundle_GetTexture(PlayerPrefs.GetInt(PlayerPrefs_Keys.lastSongId.ToString())));
                 if (GUI.Button(new Rect(400 * Constants.Scale.x, 5 * Constants.Scale.y, 1100 * Constants.Scale.x, 150 * Constants.Scale.y), string.Empty, skin_List.button))
@@ -758,13 +758,17 @@ namespace Menu
             }
             else
             {
-                switch (rank.Value)
+                // 11th, 12th and 13th take "th"; other ranks follow their last digit.
+                switch (rank.Value % 100 / 10 == 1 ? 0 : rank.Value % 10)
                 {
                     case 1:
-                        result = "1st";
+                        result = rank + "st";
                         break;
                     case 2:
-                        result = "2nd";
+                        result = rank + "nd";
+                        break;
+                    case 3:
+                        result = rank + "rd";
                         break;
                     default:
                         result = rank + "th";

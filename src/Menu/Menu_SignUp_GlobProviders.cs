@@ -78,9 +78,9 @@ namespace Menu
         public override void Update()
         {
 
-            // This block runs on every frame once the count reaches 2, so another back handler is
-            // added each frame and one back press runs all of them.
-            if (_CountTry >= 2)
+            // This block runs once the count reaches 2: the shown button marks it done, so the back
+            // handler is added only once.
+            if (_CountTry >= 2 && !Wait_Button_Visible)
             {
                 Wait_Description = LanguageManager.Get_String(BLL.Language_Strings.LoginSystem_Signup_Response_Failed);
                 Wait_Button_Visible = true;

@@ -254,9 +254,9 @@ namespace Shared
                     animatorW = goW.GetComponent<Animator>();
                     coefficent = GameObject.Find("coefficent").GetComponent<TextMesh>();
                     anim_coefficent = GameObject.Find("coefficent").GetComponent<Animator>();
-                    Gold_colour = new Color(255f, 215f, 0f);
+                    Gold_colour = new Color(255f / 255f, 215f / 255f, 0f);
                     Silver_colour = Color.grey;
-                    Bronz_colour = new Color(205f, 127f, 50f);
+                    Bronz_colour = new Color(205f / 255f, 127f / 255f, 50f / 255f);
                 }
 
                 if (!_IsHostOnly())

@@ -223,13 +223,13 @@ namespace Shared
 
                                 _Net_Discover_Multicast_Port = _Net_Discover_Multicast_PortStart;
                                 _Net_Server_Listener_Port = _Net_Server_Listener_PortStart;
-                                // "host:port" input overrides the multicast port, not the listener
-                                // port. The entry is kept as typed when the part after the colon
-                                // is not an integer.
+                                // "host:port" input overrides the listener port that the client
+                                // connects to. The entry is kept as typed when the part after the
+                                // colon is not an integer.
                                 if (_Net_Client_ServerIP.Contains(":"))
                                 {
                                     string[] _parts = _Net_Client_ServerIP.Split(':');
-                                    if (_parts.Length == 2 && int.TryParse(_parts[1], out _Net_Discover_Multicast_Port))
+                                    if (_parts.Length == 2 && int.TryParse(_parts[1], out _Net_Server_Listener_Port))
                                     {
                                         _Net_Client_ServerIP = _parts[0];
                                     }
@@ -1057,6 +1057,12 @@ namespace Shared
                         for (int i = 0; i < Input.touchCount; i++)
                         {
                             _keys.Add(new KeyValuePair<int, Vector2>(i, Input.touches[i].position));
+                        }
+                        // A mouse, on a device without touches, is the key -1 while its button is
+                        // held and in the frame it is released.
+                        if (Input.touchCount == 0 && (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0)))
+                        {
+                            _keys.Add(new KeyValuePair<int, Vector2>(-1, Input.mousePosition));
                         }
 
                         foreach (var item in _keys)

@@ -331,10 +331,10 @@ namespace Shared
                 if (_Net_Client_ServerIP.Contains(":"))
                 {
                     var s = _Net_Client_ServerIP.Split(':');
-                    // "ip:port" overrides only the multicast port, and only when exactly one colon
+                    // "ip:port" overrides only the listener port, and only when exactly one colon
                     // sits before a number. Otherwise the whole text is kept and later fails the
                     // IPv4 check.
-                    if (s.Length == 2 && int.TryParse(s[1], out _Net_Discover_Multicast_Port))
+                    if (s.Length == 2 && int.TryParse(s[1], out _Net_Server_Listener_Port))
                         _Net_Client_ServerIP = s[0];
                 }
 

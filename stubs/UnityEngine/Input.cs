@@ -30,6 +30,8 @@ namespace UnityEngine
         /// <summary>A click holds and releases button 0 within its frame.</summary>
         public static bool GetMouseButton(int button) => button == 0 && _Click != null;
         public static bool GetMouseButtonUp(int button) => button == 0 && _Click != null;
+        /// <summary>The click's point (y from the bottom); zero with no click.</summary>
+        public static Vector3 mousePosition => _Click is Vector2 p ? new Vector3(p.x, Screen.height - p.y, 0) : Vector3.zero;
         public static int touchCount => _Touches.Count;
         public static Touch[] touches => _Touches.ToArray();
 

@@ -27,7 +27,7 @@ namespace Linq2Rest.Provider.Writers
             // The buffer is sized from Length, so a 3-byte stream gives four base64 characters,
             // such as X'AAEC'.
             var buffer = new Byte[stream.Length];
-            stream.Read( buffer, 0, buffer.Length );
+            stream.ReadExactly( buffer, 0, buffer.Length );
             string serialized = Convert.ToBase64String( buffer );
 
             return string.Format( "X'{0}'", serialized );
