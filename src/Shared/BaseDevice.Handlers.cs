@@ -35,7 +35,7 @@ namespace Shared
                 if (!_RPC_Server_Device_WrongKey_Pressed_AudioSources[thisDevice.DeviceDevId].ContainsKey(do_Name))
                 {
                     var path = "Songs/";
-                    string name2 = do_Name;
+                    string clipName = do_Name;
                     // An instrument not listed here loads from "Songs/" directly, with no
                     // subfolder.
                     switch ((DeviceDevIds)thisDevice.DeviceDevId)
@@ -47,21 +47,21 @@ namespace Shared
                                 // first underscore. Example: "A_0" becomes "K0". A name with no
                                 // underscore keeps its whole text after the "K", since IndexOf
                                 // returns -1 and -1 + 1 = 0.
-                                name2 = "K" + name2.Substring(do_Name.IndexOf("_") + 1/* remove "A_" ==> "0" */); path += "Guitar_Acoustic/";
+                                clipName = "K" + clipName.Substring(do_Name.IndexOf("_") + 1/* remove "A_" ==> "0" */); path += "Guitar_Acoustic/";
                             }
                             break;
                         case DeviceDevIds.Guitar_Electric: path += "Guitar_Electric/"; break;
                         case DeviceDevIds.Drum: path += "Drum/"; break;
                     }
-                    path += name2;
+                    path += clipName;
 
                     // If no clip exists at this path, Resources.Load returns null and the source
                     // is still cached, so Play stays silent for that note from then on.
-                    AudioClip waitClip = (AudioClip)Resources.Load(path, typeof(AudioClip));
+                    AudioClip wrongClip = (AudioClip)Resources.Load(path, typeof(AudioClip));
                     AudioSource audio1 = this.gameObject.AddComponent<AudioSource>();
                     audio1.playOnAwake = false;
                     audio1.volume = 1f;
-                    audio1.clip = waitClip;
+                    audio1.clip = wrongClip;
                     _RPC_Server_Device_WrongKey_Pressed_AudioSources[thisDevice.DeviceDevId].Add(do_Name, audio1);
                 }
 
@@ -152,15 +152,14 @@ namespace Shared
                     // the send returns.
                     try
                     {
-                        PlayerData nData = fePlayer;
                         // The host's own entry is stored locally rather than sent, matched by the
                         // UniqueId made when the listener started.
                         if (fePlayer.NetworkPlayer.UniqueId == _Net_Server_Discover_Info.UniqueId)
                             _Net_Server_MyBandResult = bandR_New;
                         else
                         {
-                            nData.TCP_Packet_Send(PacketCommands.ByServer_TakeBandResult, bandR_New);
-                            nData.BandResult_SentTo = true;
+                            fePlayer.TCP_Packet_Send(PacketCommands.ByServer_TakeBandResult, bandR_New);
+                            fePlayer.BandResult_SentTo = true;
                         }
                     }
                     catch (Exception ex1)
@@ -459,11 +458,11 @@ namespace Shared
             }
         }
 
-        static bool NetworkCommInterface1(CommsInterface a1) { return a1.ConnectionStatus != CommsInterfaceStatus.Unknown; }
+        static bool CommsInterface_IsKnown(CommsInterface a1) { return a1.ConnectionStatus != CommsInterfaceStatus.Unknown; }
 
-        static bool NetworkCommInterface2(CommsInterface a1) { return a1.ConnectionStatus != CommsInterfaceStatus.Unknown && !a1.IsLoopback && !string.IsNullOrEmpty(a1.IpAddress) && a1.IpAddress.IsIPv4(); }
+        static bool CommsInterface_IsIPv4Lan(CommsInterface a1) { return a1.ConnectionStatus != CommsInterfaceStatus.Unknown && !a1.IsLoopback && !string.IsNullOrEmpty(a1.IpAddress) && a1.IpAddress.IsIPv4(); }
 
-        static string NetworkCommInterface3(CommsInterface a1) { return a1.IpAddress; }
+        static string CommsInterface_IpAddress(CommsInterface a1) { return a1.IpAddress; }
 
         string Server_Listener_EndPoint(string a1)
         {

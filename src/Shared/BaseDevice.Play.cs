@@ -128,7 +128,7 @@ namespace Shared
                 var note = Device_Music_Descriptor.Notes[i];
                 // Seconds per note: 240 / tempo is one whole note (four beats), scaled by
                 // Note_Length. Example: tempo 120 and length 0.25 give 0.5 s.
-                float len = (float)240 / tempo * (float)note.Note_Length;
+                float len = 240 / tempo * (float)note.Note_Length;
                 if (len > 0.7f && Device_IsAlwaysGold_ForNoteLength(len))
                 {
                     // A long note that is always gold is cut to 0.7 * 2 / 3 ≈ 0.467 s. An extra
@@ -329,13 +329,13 @@ namespace Shared
 
                 // Only cache entries not yet released are found. Once an entry is marked and
                 // dropped, the next press of this key starts a fresh hit.
-                var _osc = _HittedObjects_Cache_FindByDeviceObject(gameObject_DO);
-                if (_osc != null)
+                var _hittedObject = _HittedObjects_Cache_FindByDeviceObject(gameObject_DO);
+                if (_hittedObject != null)
                 {
-                    _osc.IsHitRemoved = true;
-                    _osc.Position_HitRemoved = vector2;
-                    _osc.TimePassed_FromZero_HitRemoved = _TimePassed_FromZero;
-                    _HittedObjects_Cache.Remove(_osc);
+                    _hittedObject.IsHitRemoved = true;
+                    _hittedObject.Position_HitRemoved = vector2;
+                    _hittedObject.TimePassed_FromZero_HitRemoved = _TimePassed_FromZero;
+                    _HittedObjects_Cache.Remove(_hittedObject);
                 }
             }
         }

@@ -31,17 +31,17 @@ namespace Shared
 
             var allArePlayed = true;
             var allNotMissed = true;
-            foreach (var people in descriptorToCalc.Note.Pitches)
+            foreach (var pitch in descriptorToCalc.Note.Pitches)
             {
                 // Empty pitches never count toward either "all played" or "all missed".
-                if (descriptorToCalc.Note.IsEmptyPitch(people))
+                if (descriptorToCalc.Note.IsEmptyPitch(pitch))
                 {
                     continue;
                 }
 
                 // Once the window is over, a pitch nobody touched is skipped, so it neither blocks
                 // the note from settling nor counts against allNotMissed.
-                if (people._HittedObjects == null && theEnd)
+                if (pitch._HittedObjects == null && theEnd)
                 {
                     continue;
                 }
@@ -50,7 +50,7 @@ namespace Shared
                 {
                     // While the note is still open, a pitch with no hits yet means the note cannot
                     // be confirmed early.
-                    if (people._HittedObjects == null || people._HittedObjects.Count == 0)
+                    if (pitch._HittedObjects == null || pitch._HittedObjects.Count == 0)
                     {
                         allArePlayed = false;
                         continue;
@@ -59,7 +59,7 @@ namespace Shared
 
                 // Only hits whose state is still Unknown are graded, so a hit settled on an
                 // earlier pass is never scored or rewarded twice.
-                foreach (var feHO in people._HittedObjects.Where(a1 => a1.ScoreState == HittedObjectScoreStates.Unknown))
+                foreach (var feHO in pitch._HittedObjects.Where(a1 => a1.ScoreState == HittedObjectScoreStates.Unknown))
                 {
                     // A hit still held down (not yet released) is left Unknown and graded on a
                     // later pass, after its release time is known.
@@ -115,13 +115,13 @@ namespace Shared
                 {
                     // A hit still being held after the window closes keeps the note open for
                     // another pass.
-                    if (people._HittedObjects.Exists(a1 => a1.ScoreState == HittedObjectScoreStates.Unknown))
+                    if (pitch._HittedObjects.Exists(a1 => a1.ScoreState == HittedObjectScoreStates.Unknown))
                     {
                         descriptorToCalc.IsScoreCalculated = false;
                     }
                     // A single hit that isn't Missed is enough to rule out treating the whole note
                     // as a miss.
-                    if (people._HittedObjects.Exists(a1 => a1.ScoreState != HittedObjectScoreStates.Missed))
+                    if (pitch._HittedObjects.Exists(a1 => a1.ScoreState != HittedObjectScoreStates.Missed))
                     {
                         allNotMissed = false;
                     }
@@ -130,7 +130,7 @@ namespace Shared
                 {
                     // A released hit that scored zero stops early confirmation; the note then
                     // waits for the end window to be marked Missed.
-                    if (people._HittedObjects.Exists(a1 => a1._Score_Raw <= 0))
+                    if (pitch._HittedObjects.Exists(a1 => a1._Score_Raw <= 0))
                     {
                         allArePlayed = false;
                     }
@@ -159,14 +159,14 @@ namespace Shared
             {
                 // Early confirmation: every hit on every non-empty pitch is marked Correct and
                 // rewarded right away, before the end window.
-                foreach (var people in descriptorToCalc.Note.Pitches)
+                foreach (var pitch in descriptorToCalc.Note.Pitches)
                 {
-                    if (descriptorToCalc.Note.IsEmptyPitch(people) || people._HittedObjects == null)
+                    if (descriptorToCalc.Note.IsEmptyPitch(pitch) || pitch._HittedObjects == null)
                     {
                         continue;
                     }
 
-                    foreach (var feHO in people._HittedObjects)
+                    foreach (var feHO in pitch._HittedObjects)
                     {
                         feHO.ScoreState = HittedObjectScoreStates.Correct;
                         _CorrectActions(feHO);

@@ -276,10 +276,10 @@ namespace Shared
                         }
                     }
 
-                    _Score_Highest = (int)((totalCount - 16) * 100 * 3 + 1600 + 800);
+                    _Score_Highest = (totalCount - 16) * 100 * 3 + 1600 + 800;
                     _Score_Highest *= 10;
 
-                    _Score_Ratio = 100000f / _Score_Highest;
+                    _Score_Ratio = (float)HighScore_Union / _Score_Highest;
                     _Score_CoefficientUpdate();
                 }
 
@@ -411,11 +411,8 @@ namespace Shared
 
         private void _Score_CoefficientUpdate()
         {
-            int k_tempo = 1;
-            int k_Game = 1;
-
-            k_tempo = Mathf.CeilToInt(8 * _Playgame_Option.TempoCredit - 3);
-            k_Game = 2;
+            int k_tempo = Mathf.CeilToInt(8 * _Playgame_Option.TempoCredit - 3);
+            int k_Game = 2;
 
             _Score_Coefficient = _Score_Coefficient_1 * k_tempo * k_Game;
            

@@ -242,7 +242,7 @@ namespace Shared
                                 {
                                     if (GA != null)
                                     {
-                                        GA.LogEvent("Multiplayer Client ManualConnect", "Start", _Net_Client_ServerIP, (long)_Net_Server_Listener_Port);
+                                        GA.LogEvent("Multiplayer Client ManualConnect", "Start", _Net_Client_ServerIP, _Net_Server_Listener_Port);
                                     }
 
                                     _Net_Client_State = Net_Client_States.NotConnected_AutoDiscover_Discovered;
@@ -308,7 +308,7 @@ namespace Shared
                         // The host lists its IPv4 addresses in sorted order, joined by the
                         // localized "or".
                         _Loading.Wait_Description = LanguageManager.Get_String(Language_Strings.Load_Describe_BandCompleteStart) +
-                                                    _Net_Server_IPs.OrderBy(_a1 => _a1).Select(_a1 => _a1).ToSeperated(LanguageManager.Get_String(Language_Strings.Load_Or));
+                                                    _Net_Server_IPs.OrderBy(_a1 => _a1).ToSeperated(LanguageManager.Get_String(Language_Strings.Load_Or));
 
                         int data_Count = 0;
                         _Net_Server_PlayerDatas_Actions(data =>
@@ -811,8 +811,7 @@ namespace Shared
 
                             Menu.Main.Start_After = () =>
                             {
-                                Menu.Menu_SelectSong _temp = new Menu.Menu_SelectSong();
-                                Menu.Main.Instance.Load(_temp);
+                                Menu.Main.Instance.Load(new Menu.Menu_SelectSong());
                             };
 
                             this.Setting_Bundle.Unload();
@@ -1069,7 +1068,7 @@ namespace Shared
                         {
 
                             // Only colliders within 10 world units of the camera can be hit.
-                            var ray = Camera.main.ScreenPointToRay(item.Value); ;
+                            var ray = Camera.main.ScreenPointToRay(item.Value);
                             RaycastHit hit;
                             bool touched = Physics.Raycast(ray, out hit, 10);
 
@@ -1179,7 +1178,7 @@ namespace Shared
                                                    !_a1.IsEmptyNote()).ToList();
 
 
-                    #region...
+                    #region GuideLines
                     var guideLineDatas = currentAddableGuideLines.Select(_a1 => new GuideLineData
                     {
                         Note = _a1,
@@ -1402,7 +1401,7 @@ namespace Shared
                     !_Scene_DeviceData.Mute_Started_Is)
                 {
 
-#region...
+#region Mute Causes
                     // A finished guide causes a mute at most once. A short note causes it if no
                     // key was pressed during the whole play time. A long note causes it if nothing
                     // is held now and the key was never released, or was released before the

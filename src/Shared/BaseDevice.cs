@@ -468,7 +468,7 @@ namespace Shared
 
         #endregion Network Variables
 
-        #region XX
+        #region Scene Loading Variables
 
         private bool _LoadLevelAsync_IsStarted;
 

@@ -111,11 +111,11 @@ namespace Shared
             }
         }
 
-        public void TCP_Packets_UseWithLock(Action<PlayerData, Queue<Packet>, List<PlayerData>> args, List<PlayerData> data)
+        public void TCP_Packets_UseWithLock(Action<PlayerData, Queue<Packet>, List<PlayerData>> action, List<PlayerData> data)
         {
             lock (_TCP_Packets_Lock)
             {
-                args?.Invoke(this, _TCP_Packets, data);
+                action?.Invoke(this, _TCP_Packets, data);
             }
         }
 
