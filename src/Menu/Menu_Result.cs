@@ -82,7 +82,7 @@ namespace Menu
 						this.myBronze = (int)pr.BundleResult.Actions_Bronze;
 						this.myScore = (int)pr.BundleResult.Score;
 						this.myStar = (int)pr.BundleResult.Stars;
-						this.BandScore += (int)myScore;
+						this.BandScore += myScore;
 
 						board_text += LanguageManager.Get_String(Language_Strings.Menu_Result_YourScore, true, new object[] { pr.BundleResult.Score.ToString() }) + "\n\n";
 					}
@@ -122,20 +122,20 @@ namespace Menu
 
 		public override void OnGUI()
 		{
-			GUISkin NEW_SKIN = Main.Instance.Skin_Menu_1;
+			GUISkin skin = Main.Instance.Skin_Menu_1;
 
 			// resize elements
-			NEW_SKIN.button.fontSize = Mathf.CeilToInt(LanguageManager.Get_FontSize(35) * Mathf.Min(YourBand.Shared.Constants.Scale.x, YourBand.Shared.Constants.Scale.y));
-			NEW_SKIN.label.fontSize = Mathf.CeilToInt(LanguageManager.Get_FontSize(30) * Mathf.Min(YourBand.Shared.Constants.Scale.x, YourBand.Shared.Constants.Scale.y));
+			skin.button.fontSize = Mathf.CeilToInt(LanguageManager.Get_FontSize(35) * Mathf.Min(YourBand.Shared.Constants.Scale.x, YourBand.Shared.Constants.Scale.y));
+			skin.label.fontSize = Mathf.CeilToInt(LanguageManager.Get_FontSize(30) * Mathf.Min(YourBand.Shared.Constants.Scale.x, YourBand.Shared.Constants.Scale.y));
 
 			#region Sols
-			GUI.Box(new Rect(300 * YourBand.Shared.Constants.Scale.x, 50 * YourBand.Shared.Constants.Scale.y, 150 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), ("x" + this.myGold).ToString(), NEW_SKIN.box);
-			GUI.Box(new Rect(550 * YourBand.Shared.Constants.Scale.x, 50 * YourBand.Shared.Constants.Scale.y, 150 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), ("x" + this.mySilver).ToString(), NEW_SKIN.box);
-			GUI.Box(new Rect(800 * YourBand.Shared.Constants.Scale.x, 50 * YourBand.Shared.Constants.Scale.y, 150 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), ("x" + this.myBronze).ToString(), NEW_SKIN.box);
+			GUI.Box(new Rect(300 * YourBand.Shared.Constants.Scale.x, 50 * YourBand.Shared.Constants.Scale.y, 150 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), "x" + this.myGold, skin.box);
+			GUI.Box(new Rect(550 * YourBand.Shared.Constants.Scale.x, 50 * YourBand.Shared.Constants.Scale.y, 150 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), "x" + this.mySilver, skin.box);
+			GUI.Box(new Rect(800 * YourBand.Shared.Constants.Scale.x, 50 * YourBand.Shared.Constants.Scale.y, 150 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), "x" + this.myBronze, skin.box);
 			#endregion
 
-			NEW_SKIN.box.fontSize = Mathf.CeilToInt(30 * Mathf.Min(YourBand.Shared.Constants.Scale.x, YourBand.Shared.Constants.Scale.y));
-			GUI.Label(new Rect(100 * YourBand.Shared.Constants.Scale.x, 480 * YourBand.Shared.Constants.Scale.y, 1000 * YourBand.Shared.Constants.Scale.x, 400 * YourBand.Shared.Constants.Scale.y), board, NEW_SKIN.label);
+			skin.box.fontSize = Mathf.CeilToInt(30 * Mathf.Min(YourBand.Shared.Constants.Scale.x, YourBand.Shared.Constants.Scale.y));
+			GUI.Label(new Rect(100 * YourBand.Shared.Constants.Scale.x, 480 * YourBand.Shared.Constants.Scale.y, 1000 * YourBand.Shared.Constants.Scale.x, 400 * YourBand.Shared.Constants.Scale.y), board, skin.label);
 
 			if (IsOwner)
 			{
@@ -143,15 +143,15 @@ namespace Menu
 				// group, or with no sign-in, a name is typed.
 				if (_LoggedInUser == null || BandResult.PlayerResults.Count > 1)
 				{
-					GUI.Label(new Rect(100 * YourBand.Shared.Constants.Scale.x, 330 * YourBand.Shared.Constants.Scale.y, 700 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_Result_EnterName), NEW_SKIN.label);
-					band_name = YourBand.Shared.Constants.String_Fix(GUI.TextField(new Rect(1000 * YourBand.Shared.Constants.Scale.x, 300 * YourBand.Shared.Constants.Scale.y, 700 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), band_name, NEW_SKIN.textField));
+					GUI.Label(new Rect(100 * YourBand.Shared.Constants.Scale.x, 330 * YourBand.Shared.Constants.Scale.y, 700 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_Result_EnterName), skin.label);
+					band_name = YourBand.Shared.Constants.String_Fix(GUI.TextField(new Rect(1000 * YourBand.Shared.Constants.Scale.x, 300 * YourBand.Shared.Constants.Scale.y, 700 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), band_name, skin.textField));
 				}
 				else
 				{
 					band_name = _LoggedInUser.Text;
 				}
 
-				if (GUI.Button(new Rect(1700 * YourBand.Shared.Constants.Scale.x, 300 * YourBand.Shared.Constants.Scale.y, 150 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_Result_Ok), NEW_SKIN.button))
+				if (GUI.Button(new Rect(1700 * YourBand.Shared.Constants.Scale.x, 300 * YourBand.Shared.Constants.Scale.y, 150 * YourBand.Shared.Constants.Scale.x, 100 * YourBand.Shared.Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_Result_Ok), skin.button))
 				{
 					if (!string.IsNullOrEmpty(band_name))
 					{
@@ -200,8 +200,8 @@ namespace Menu
 										BackScene = Scene_From.Menu_Result
 									};
 
-									var losi = DataManager.Leaderboard_Local.Where(a1 => a1.BundleId == bundleId).ToList();
-									losi.Add(new Service_Data_LeaderboardItem
+									var localItems = DataManager.Leaderboard_Local.Where(a1 => a1.BundleId == bundleId).ToList();
+									localItems.Add(new Service_Data_LeaderboardItem
 									{
 										UniqueId = OnlineArg1.UniqueId,
 										Text = band_name,
@@ -216,7 +216,7 @@ namespace Menu
 
 									// Keeps the best 50 for this bundle, new entry included, so a
 									// weak score may be dropped at once.
-									var best_items = losi.OrderByDescending(a1 => a1.Value).Take(50).ToList();
+									var best_items = localItems.OrderByDescending(a1 => a1.Value).Take(50).ToList();
 
 									Int32 RowN = 0;
 									Int32 RankN = 0;

@@ -42,7 +42,7 @@ namespace Menu
         private float _t_change_color = -1;
         private float _fadeIn_duration = 2.0f;
         private float _start_time = Time.time;
-        private string _Stats = null;
+        private string _State_Text = null;
         private bool _firstTime_startTime_changed = false;
         bool _Next_Refresh_Allowance = true;
         private Matrix4x4 _TimeClock_GUI_DefaultMatrix = GUI.matrix;
@@ -59,8 +59,8 @@ namespace Menu
         public int selGridInt = -1;
         public GUIContent[] gridItems;
         public Dictionary<int, int> gridItems_BundleId = new Dictionary<int, int>();
-        private List<Pair<int, Texture>> image_path = new List<Pair<int, Texture>>();
-        private List<Pair<int, AudioSource>> intro_path = new List<Pair<int, AudioSource>>();
+        private List<Pair<int, Texture>> image_Loaded = new List<Pair<int, Texture>>();
+        private List<Pair<int, AudioSource>> intro_Loaded = new List<Pair<int, AudioSource>>();
         #endregion
 
         #endregion
@@ -149,7 +149,7 @@ namespace Menu
         {
             gridRowItems.Clear();
 
-            var data_Copy = (List<BLL.DataItem_Bundle>)null;
+            List<BLL.DataItem_Bundle> data_Copy = null;
             BLL.DataManager.Bundles_Actions((data) =>
             {
                 _Data_Bundles_All = data.ToList();
@@ -393,19 +393,19 @@ namespace Menu
             {
                 // The state name is the default text. Downloading keeps it, since that case sets
                 // no localized string.
-                _Stats = gridRowItem.State.ToString();
+                _State_Text = gridRowItem.State.ToString();
                 switch (gridRowItem.State)
                 {
                     case GridRowItemStates.Perform:
-                        _Stats = string.Empty;
+                        _State_Text = string.Empty;
                         break;
                     case GridRowItemStates.Download:
-                        _Stats = BLL.LanguageManager.Get_String(Language_Strings.SelectSong_Download);
+                        _State_Text = BLL.LanguageManager.Get_String(Language_Strings.SelectSong_Download);
                         break;
                     case GridRowItemStates.Downloading:
                         break;
                     case GridRowItemStates.Buy:
-                        _Stats = BLL.LanguageManager.Get_String(Language_Strings.SelectSong_Buy);
+                        _State_Text = BLL.LanguageManager.Get_String(Language_Strings.SelectSong_Buy);
                         break;
                     default:
                         break;
@@ -426,7 +426,7 @@ namespace Menu
                         {
                             // The delete button is drawn before the full-width row button. A press
                             // on it deletes the file and refreshes the rows.
-                            BLL.PathManager.File_Bundle_Delete(gridRowItem.Bundle, 1);
+                            BLL.PathManager.File_Bundle_Delete(gridRowItem.Bundle, BLL.Api.Sound_Resolution.High);
                             _Refresh();
                         }
                     }
@@ -465,7 +465,7 @@ namespace Menu
                             {
                                 if (menu_W1_OnlineR != null)
                                 {
-                                    var menu_W2 = new LeaderboardData() { Online = menu_W1_OnlineR.Leaderboard, BackScene = Scene_From.Menu_Select_Song };
+                                    var leaderboardData = new LeaderboardData() { Online = menu_W1_OnlineR.Leaderboard, BackScene = Scene_From.Menu_Select_Song };
                                     var data_Local_All_Items = BLL.DataManager.Leaderboard_Local.Where(a1 => a1.BundleId == bundleId).ToList();
                                     // Local ranks use ties: equal values share a rank and the next
                                     // different value takes its row number. Values 90, 90, 80 give
@@ -497,8 +497,8 @@ namespace Menu
                                         loop_Item.RankN = rankN_v1;
                                         value_v1 = loop_Item.Value;
                                     }
-                                    menu_W2.Local = data_Local_Take;
-                                    Main.Instance.Load(new Menu_Leaderboard() { Data = menu_W2 });
+                                    leaderboardData.Local = data_Local_Take;
+                                    Main.Instance.Load(new Menu_Leaderboard() { Data = leaderboardData });
                                 }
                                 else if (menu_W1_CountTry > 2 && (menu_W1_ARR_1.Count == 0 || Time.time - menu_W1_LastTry > 7f))
                                 {
@@ -527,7 +527,6 @@ namespace Menu
                                     #endregion
 
                                     #region Get Completed
-                                    var menu_W1_ARR_1_Active = menu_W1_ARR_1.ToList();
                                     // Only one completed request is handled per update. A failed
                                     // one is just removed, and the retry timer sends the next.
                                     var menu_W1_ARR_1_Completed = menu_W1_ARR_1.FirstOrDefault(a1 => a1.IsCompleted);
@@ -724,7 +723,7 @@ namespace Menu
                 // The state text uses the language-adjusted size. The title above used the fixed
                 // 25.
                 skin_List.label.fontSize = Mathf.CeilToInt(LanguageManager.Get_FontSize(25) * Mathf.Min(Constants.Scale.x, Constants.Scale.y));
-                GUI.Label(new Rect(1200 * Constants.Scale.x, iRow * 160 * Constants.Scale.y, 200 * Constants.Scale.x, 150 * Constants.Scale.y), _Stats, skin_List.label);
+                GUI.Label(new Rect(1200 * Constants.Scale.x, iRow * 160 * Constants.Scale.y, 200 * Constants.Scale.x, 150 * Constants.Scale.y), _State_Text, skin_List.label);
 
                 iRow++;
             }
@@ -818,16 +817,15 @@ namespace Menu
         /// </summary>
         private IEnumerator _Load_Images()
         {
-            image_path.Clear();
+            image_Loaded.Clear();
             // Works on a copy, so a refresh that replaces _Data_Bundles_All while this coroutine
             // is waiting does not disturb the loop.
             var data_All_Copy = _Data_Bundles_All.ToList();
             foreach (var feBundle in data_All_Copy.OrderBy(a1 => a1.Text))
             {
-                if (BLL.PathManager.File_Bundle_Exists(feBundle, 2))
+                if (BLL.PathManager.File_Bundle_Exists(feBundle, (int)BLL.PathManagerUrls.Bundles_Thumb))
                 {
-                    var path = string.Empty;
-                    path = string.Format("file://{0}", BLL.PathManager.File_Bundle_Path(feBundle, 2));
+                    var path = string.Format("file://{0}", BLL.PathManager.File_Bundle_Path(feBundle, (int)BLL.PathManagerUrls.Bundles_Thumb));
                     WWW www1 = null;
                     try
                     {
@@ -847,7 +845,7 @@ namespace Menu
                         // default cover.
                         if (www1.error == null)
                         {
-                            image_path.Add(new Pair<int, Texture>(feBundle.Id, www1.texture));
+                            image_Loaded.Add(new Pair<int, Texture>(feBundle.Id, www1.texture));
                         }
                     }
                 }
@@ -861,12 +859,11 @@ namespace Menu
         private IEnumerator _Load_Intro(GridRowItem rowItem)
         {
             BLL.LogManager.Log("Load_Intro 1");
-            var itemF1 = intro_path.FirstOrDefault(a1 => a1.Data1 == rowItem.Bundle.Id);
+            var itemF1 = intro_Loaded.FirstOrDefault(a1 => a1.Data1 == rowItem.Bundle.Id);
             if (itemF1 == null)
             {
                 BLL.LogManager.Log("Load_Intro 2");
-                var pathIntro = string.Empty;
-                pathIntro = BLL.PathManager.GetUrl_Bundle(rowItem.Bundle, 3);
+                var pathIntro = BLL.PathManager.GetUrl_Bundle(rowItem.Bundle, 3);
                 BLL.LogManager.Log("Load_Intro 3: " + pathIntro);
 
                 WWW w2 = new WWW(pathIntro);
@@ -880,7 +877,7 @@ namespace Menu
                     audio_Source = audio_Object.AddComponent<AudioSource>();
                     audio_Source.clip = w2.audioClip;
 
-                    intro_path.Add(new Pair<int, AudioSource>(rowItem.Bundle.Id, audio_Source));
+                    intro_Loaded.Add(new Pair<int, AudioSource>(rowItem.Bundle.Id, audio_Source));
 
                     rowItem.PreviewState_IsEqual(PreviewStates.Download_InProgress, PreviewStates.Download_Ready);
                 }
@@ -905,7 +902,7 @@ namespace Menu
         private Texture Bundle_GetTexture(int bundleId)
         {
             Texture result;
-            var exists = image_path.FirstOrDefault(a1 => a1.Data1 == bundleId);
+            var exists = image_Loaded.FirstOrDefault(a1 => a1.Data1 == bundleId);
             if (exists == null)
             {
                 result = _Default_Pic;
@@ -924,7 +921,7 @@ namespace Menu
         private AudioSource Bundle_GetIntro(int bundleId)
         {
             AudioSource result = null;
-            var exists = intro_path.FirstOrDefault(a1 => a1.Data1 == bundleId);
+            var exists = intro_Loaded.FirstOrDefault(a1 => a1.Data1 == bundleId);
             if (exists != null)
             {
                 result = exists.Data2;

@@ -96,27 +96,27 @@ namespace Menu
 
         public override void OnGUI()
         {
-            GUISkin temp_skin = Main.Instance.Skin_Menu_1;
+            GUISkin skin = Main.Instance.Skin_Menu_1;
             // The shared menu skin is changed in place each frame, so every font size and colour
             // set below also affects any other user of Skin_Menu_1 until it is set again. Sizes
             // are multiplied by Scale.x to follow the screen width.
-            temp_skin.label.fontSize = (int) (LanguageManager.Get_FontSize(30) * Constants.Scale.x);
-            temp_skin.label.normal.textColor = Color.green;
+            skin.label.fontSize = (int) (LanguageManager.Get_FontSize(30) * Constants.Scale.x);
+            skin.label.normal.textColor = Color.green;
 
             #region Login_Page
             if (PageNumber == (int)PageNo.Skywave_Login)
             {
                 // Common
-                GUI.Label(new Rect(250 * Constants.Scale.x, 10 * Constants.Scale.y, 300 * Constants.Scale.x, 300 * Constants.Scale.y), _BG_Skywave, temp_skin.label);
+                GUI.Label(new Rect(250 * Constants.Scale.x, 10 * Constants.Scale.y, 300 * Constants.Scale.x, 300 * Constants.Scale.y), _BG_Skywave, skin.label);
 
                 // Logined
                 if (DataManager.LoggedIn_User != null)
                 {
-                    temp_skin.label.fontSize = (int)(LanguageManager.Get_FontSize(35) * Constants.Scale.x);
-                    temp_skin.button.fontSize = (int)(LanguageManager.Get_FontSize(40) * Constants.Scale.x);
-                    temp_skin.label.normal.textColor = Color.green;
-                    GUI.Label(new Rect(100 * Constants.Scale.x, 300 * Constants.Scale.y, 1500 * Constants.Scale.x, 75 * Constants.Scale.y), string.Format(LanguageManager.Get_String(Language_Strings.LoginSystem_alreadyLoggedin), _Gamertag), temp_skin.label);
-                    if (GUI.Button(new Rect(100 * Constants.Scale.x, 500 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Logout), temp_skin.button))
+                    skin.label.fontSize = (int)(LanguageManager.Get_FontSize(35) * Constants.Scale.x);
+                    skin.button.fontSize = (int)(LanguageManager.Get_FontSize(40) * Constants.Scale.x);
+                    skin.label.normal.textColor = Color.green;
+                    GUI.Label(new Rect(100 * Constants.Scale.x, 300 * Constants.Scale.y, 1500 * Constants.Scale.x, 75 * Constants.Scale.y), string.Format(LanguageManager.Get_String(Language_Strings.LoginSystem_alreadyLoggedin), _Gamertag), skin.label);
+                    if (GUI.Button(new Rect(100 * Constants.Scale.x, 500 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Logout), skin.button))
                     {
                         // Logging out clears the user inside the game-data action, and the action
                         // returns true. The online-user display is refreshed afterwards, so the
@@ -133,28 +133,28 @@ namespace Menu
                 else
                 {
                     // Common
-                    temp_skin.label.fontSize = (int)(LanguageManager.Get_FontSize(50) * Constants.Scale.x);
-                    temp_skin.label.normal.textColor = Color.red;
-                    GUI.Label(new Rect(750 * Constants.Scale.x, 50 * Constants.Scale.y, 700 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_Login_SkywaveStudios_Title), temp_skin.label);
-                    temp_skin.label.fontSize = (int)(LanguageManager.Get_FontSize(35) * Constants.Scale.x);
-                    temp_skin.button.fontSize = (int)(LanguageManager.Get_FontSize(40) * Constants.Scale.x);
+                    skin.label.fontSize = (int)(LanguageManager.Get_FontSize(50) * Constants.Scale.x);
+                    skin.label.normal.textColor = Color.red;
+                    GUI.Label(new Rect(750 * Constants.Scale.x, 50 * Constants.Scale.y, 700 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_Login_SkywaveStudios_Title), skin.label);
+                    skin.label.fontSize = (int)(LanguageManager.Get_FontSize(35) * Constants.Scale.x);
+                    skin.button.fontSize = (int)(LanguageManager.Get_FontSize(40) * Constants.Scale.x);
 
                     // written
-                    temp_skin.label.normal.textColor = Color.green;
+                    skin.label.normal.textColor = Color.green;
 
-                    temp_skin.textField.fontSize = (int)(30 * Constants.Scale.x);
-                    GUI.Label(new Rect(100 * Constants.Scale.x, 300 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Gamertag), temp_skin.label);
+                    skin.textField.fontSize = (int)(30 * Constants.Scale.x);
+                    GUI.Label(new Rect(100 * Constants.Scale.x, 300 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Gamertag), skin.label);
                     // The gamer tag goes through String_Fix on every frame it is edited, on both
                     // pages, so the stored value is always the fixed form and not the raw
                     // keystrokes.
-                    _Gamertag = YourBand.Shared.Constants.String_Fix(GUI.TextField(new Rect(800 * Constants.Scale.x, 300 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Gamertag, temp_skin.textField));
+                    _Gamertag = YourBand.Shared.Constants.String_Fix(GUI.TextField(new Rect(800 * Constants.Scale.x, 300 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Gamertag, skin.textField));
 
-                    GUI.Label(new Rect(100 * Constants.Scale.x, 400 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Password), temp_skin.label);
+                    GUI.Label(new Rect(100 * Constants.Scale.x, 400 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Password), skin.label);
                     // The password is masked with '*'. Both password fields are plain strings that
                     // stay in memory after the menu is used.
-                    _Password = GUI.PasswordField(new Rect(800 * Constants.Scale.x, 400 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Password, "*"[0], temp_skin.textField);
+                    _Password = GUI.PasswordField(new Rect(800 * Constants.Scale.x, 400 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Password, "*"[0], skin.textField);
 
-                    if (GUI.Button(new Rect(100 * Constants.Scale.x, 500 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Login), temp_skin.button))
+                    if (GUI.Button(new Rect(100 * Constants.Scale.x, 500 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Login), skin.button))
                     {
                         // Login sends the gamer tag and password without checking them here, and
                         // leaves Email unset. The page number and the menu that opened this one
@@ -168,10 +168,10 @@ namespace Menu
                             Menu_CameFrom = _Menu_Came_From,
                         });
                     }
-                    GUI.Label(new Rect(100 * Constants.Scale.x, 650 * Constants.Scale.y, 1500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_SignupIfNoLogin), temp_skin.label);
+                    GUI.Label(new Rect(100 * Constants.Scale.x, 650 * Constants.Scale.y, 1500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_SignupIfNoLogin), skin.label);
 
                     // Action
-                    if (GUI.Button(new Rect(100 * Constants.Scale.x, 750 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Signup), temp_skin.button))
+                    if (GUI.Button(new Rect(100 * Constants.Scale.x, 750 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Signup), skin.button))
                     {
                         PageNumber = (int)PageNo.Skywave_SignUp;
                     }
@@ -185,35 +185,35 @@ namespace Menu
             if (PageNumber == (int)PageNo.Skywave_SignUp)
             {
                 // Common
-                GUI.Label(new Rect(250 * Constants.Scale.x, 10 * Constants.Scale.y, 300 * Constants.Scale.x, 300 * Constants.Scale.y), _BG_Skywave, temp_skin.label);
-                temp_skin.label.fontSize = (int)(LanguageManager.Get_FontSize(50) * Constants.Scale.x);
-                temp_skin.label.normal.textColor = Color.red;
-                GUI.Label(new Rect(750 * Constants.Scale.x, 50 * Constants.Scale.y, 700 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_Login_SkywaveStudios_Title), temp_skin.label);
-                temp_skin.label.fontSize = (int)(LanguageManager.Get_FontSize(35) * Constants.Scale.x);
-                temp_skin.button.fontSize = (int)(LanguageManager.Get_FontSize(40) * Constants.Scale.x);
+                GUI.Label(new Rect(250 * Constants.Scale.x, 10 * Constants.Scale.y, 300 * Constants.Scale.x, 300 * Constants.Scale.y), _BG_Skywave, skin.label);
+                skin.label.fontSize = (int)(LanguageManager.Get_FontSize(50) * Constants.Scale.x);
+                skin.label.normal.textColor = Color.red;
+                GUI.Label(new Rect(750 * Constants.Scale.x, 50 * Constants.Scale.y, 700 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.Menu_Login_SkywaveStudios_Title), skin.label);
+                skin.label.fontSize = (int)(LanguageManager.Get_FontSize(35) * Constants.Scale.x);
+                skin.button.fontSize = (int)(LanguageManager.Get_FontSize(40) * Constants.Scale.x);
 
-                temp_skin.label.normal.textColor = Color.green;
-                temp_skin.textField.fontSize = (int)(LanguageManager.Get_FontSize(30) * Constants.Scale.x);
+                skin.label.normal.textColor = Color.green;
+                skin.textField.fontSize = (int)(LanguageManager.Get_FontSize(30) * Constants.Scale.x);
 
                 // Written
-                GUI.Label(new Rect(100 * Constants.Scale.x, 300 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Gamertag), temp_skin.label);
-                _Gamertag = YourBand.Shared.Constants.String_Fix(GUI.TextField(new Rect(800 * Constants.Scale.x, 300 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Gamertag, temp_skin.textField));
+                GUI.Label(new Rect(100 * Constants.Scale.x, 300 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Gamertag), skin.label);
+                _Gamertag = YourBand.Shared.Constants.String_Fix(GUI.TextField(new Rect(800 * Constants.Scale.x, 300 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Gamertag, skin.textField));
 
-                GUI.Label(new Rect(100 * Constants.Scale.x, 400 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Password), temp_skin.label);
-                _Password = GUI.PasswordField(new Rect(800 * Constants.Scale.x, 400 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Password, "*"[0], temp_skin.textField);
+                GUI.Label(new Rect(100 * Constants.Scale.x, 400 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Password), skin.label);
+                _Password = GUI.PasswordField(new Rect(800 * Constants.Scale.x, 400 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Password, "*"[0], skin.textField);
 
-                GUI.Label(new Rect(100 * Constants.Scale.x, 500 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_PasswordConfirm), temp_skin.label);
-                _Confirm_Password = GUI.PasswordField(new Rect(800 * Constants.Scale.x, 500 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Confirm_Password, "*"[0], temp_skin.textField);
+                GUI.Label(new Rect(100 * Constants.Scale.x, 500 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_PasswordConfirm), skin.label);
+                _Confirm_Password = GUI.PasswordField(new Rect(800 * Constants.Scale.x, 500 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Confirm_Password, "*"[0], skin.textField);
 
-                GUI.Label(new Rect(100 * Constants.Scale.x, 600 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Email), temp_skin.label);
+                GUI.Label(new Rect(100 * Constants.Scale.x, 600 * Constants.Scale.y, 500 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Email), skin.label);
                 // Unlike the gamer tag, the e-mail is stored as typed; its format is checked only
                 // when Sign up is pressed.
-                _Email = GUI.TextField(new Rect(800 * Constants.Scale.x, 600 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Email, temp_skin.textField);
-                temp_skin.label.fontSize = (int)(LanguageManager.Get_FontSize(25) * Constants.Scale.x);
-                GUI.Label(new Rect(100 * Constants.Scale.x, 700 * Constants.Scale.y, 1700 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Email_Desc), temp_skin.label);
+                _Email = GUI.TextField(new Rect(800 * Constants.Scale.x, 600 * Constants.Scale.y, 700 * Constants.Scale.x, 75 * Constants.Scale.y), _Email, skin.textField);
+                skin.label.fontSize = (int)(LanguageManager.Get_FontSize(25) * Constants.Scale.x);
+                GUI.Label(new Rect(100 * Constants.Scale.x, 700 * Constants.Scale.y, 1700 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Email_Desc), skin.label);
 
                 // Action
-                if (GUI.Button(new Rect(100 * Constants.Scale.x, 750 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Signup), temp_skin.button))
+                if (GUI.Button(new Rect(100 * Constants.Scale.x, 750 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Signup), skin.button))
                 {
                     // The entered e-mail and gamer tag are kept before validating, because each
                     // error page's OK action rebuilds a fresh sign-in menu from these values so
@@ -300,11 +300,11 @@ namespace Menu
                 }
                 // The font size was lowered to 25 for the e-mail hint above, so it is set back to
                 // 35 for the remaining label.
-                temp_skin.label.fontSize = (int)(LanguageManager.Get_FontSize(35) * Constants.Scale.x);
-                GUI.Label(new Rect(100 * Constants.Scale.x, 850 * Constants.Scale.y, 1700 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_LoginIfYouHave), temp_skin.label);
+                skin.label.fontSize = (int)(LanguageManager.Get_FontSize(35) * Constants.Scale.x);
+                GUI.Label(new Rect(100 * Constants.Scale.x, 850 * Constants.Scale.y, 1700 * Constants.Scale.x, 75 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_LoginIfYouHave), skin.label);
                 // This Login button goes through Back_Action, which from the sign-up page only
                 // switches back to the login page.
-                if (GUI.Button(new Rect(100 * Constants.Scale.x, 920 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Login), temp_skin.button))
+                if (GUI.Button(new Rect(100 * Constants.Scale.x, 920 * Constants.Scale.y, 300 * Constants.Scale.x, 100 * Constants.Scale.y), LanguageManager.Get_String(Language_Strings.LoginSystem_Login), skin.button))
                 {
                     Back_Action();
                 }

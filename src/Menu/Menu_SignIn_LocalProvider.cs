@@ -85,7 +85,7 @@ namespace Menu
         {
             // Page 2 starts the login flow; any other value, including the default 0, starts
             // sign-up.
-            if (this.PageNoCameFrom == 2)
+            if (this.PageNoCameFrom == (int)Menu_SignIn.PageNo.Skywave_Login)
             {
                 Main.Instance.GA.LogEvent("Login", "Screen", string.Empty, 0);
                 _Current_State = _State.Login_Api_NotCalled;

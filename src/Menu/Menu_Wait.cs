@@ -188,7 +188,7 @@ namespace Menu
             Unity.GUI.backgroundColor = _less_alpha;
             // The font size is scaled by the smaller axis of Constants.Scale so text fits on
             // either orientation. Example: a size of 45 with a scale of (0.5, 0.8) gives 23.
-            loadingSkin.window.fontSize = (int)Unity.Mathf.CeilToInt(BLL.LanguageManager.Get_FontSize((int)45) * Unity.Mathf.Min(Constants.Scale.x, Constants.Scale.y));
+            loadingSkin.window.fontSize = Unity.Mathf.CeilToInt(BLL.LanguageManager.Get_FontSize(45) * Unity.Mathf.Min(Constants.Scale.x, Constants.Scale.y));
 
             // Window id 0 is fixed, so only one wait window can be drawn at a time without an id
             // clash.
@@ -212,7 +212,7 @@ namespace Menu
         {
 
             Unity.GUISkin loadingSkin = Main.Instance.Skin_Loading;
-            loadingSkin.box.fontSize = (int)Unity.Mathf.CeilToInt(BLL.LanguageManager.Get_FontSize((int)30) * Unity.Mathf.Min(Constants.Scale.x, Constants.Scale.y));
+            loadingSkin.box.fontSize = Unity.Mathf.CeilToInt(BLL.LanguageManager.Get_FontSize(30) * Unity.Mathf.Min(Constants.Scale.x, Constants.Scale.y));
             loadingSkin.button.fontSize = (Unity.Mathf.FloorToInt(50 * Unity.Mathf.Min(Constants.Scale.x, Constants.Scale.y)));
             loadingSkin.textArea.fontSize = (Unity.Mathf.FloorToInt(50 * Unity.Mathf.Min(Constants.Scale.x, Constants.Scale.y)));
 
@@ -241,8 +241,8 @@ namespace Menu
                 new Unity.Rect(
                     (window_width / 10),
                     window_height * 0.8f,
-                    (int)(window_width / 5),
-                    (int)(window_height / 5)),
+                    (window_width / 5),
+                    (window_height / 5)),
                     Wait_Button_Text,
                     loadingSkin.button))
             {
@@ -269,8 +269,8 @@ namespace Menu
                     new Unity.Rect(
                     (window_width / 2),
                     window_height * 0.8f,
-                    (int)(window_width / 5),
-                    (int)(window_height / 5)),
+                    (window_width / 5),
+                    (window_height / 5)),
                     Wait_InputButton_Text,
                     loadingSkin.button))
                 {
