@@ -32,7 +32,7 @@ public class Drum_Key : BaseDeviceObject_Script
     private float _drum_expand_rate = 1.01f;
     private float _drum_compact_rate = 0.99f;
 
-    private Color pink = new Color(0.9f, 0, 0, 0.9f);
+    private Color red = new Color(0.9f, 0, 0, 0.9f);
 
     private float time_RightClick;
     private float time_wrong_click;
@@ -223,7 +223,7 @@ public class Drum_Key : BaseDeviceObject_Script
         {
             output = true;
             time_wrong_click = Time.time;
-            GetComponent<Renderer>().material.color = pink;
+            GetComponent<Renderer>().material.color = red;
             _ActiveDevice.Device_WrongKey_Pressed(gameObject.name);
         }
 

@@ -260,7 +260,7 @@ namespace Devices{
             }
             // Pitches are sorted by ascending fret, so First is the lowest fret and Last is the
             // highest.
-            _pitches.Sort((user1, user2) => user1.Technical_Fret.CompareTo(user2.Technical_Fret));
+            _pitches.Sort((p1, p2) => p1.Technical_Fret.CompareTo(p2.Technical_Fret));
             var _r = "K";
             // When a chord of three or more pitches covers all three fret residues mod 3, the zone
             // is picked by the fret's rank against the lowest fret. Lowest gives zone 1, next
@@ -280,7 +280,7 @@ namespace Devices{
                 }
             }else if(_pitches.Count > 2
                 && _pitches.First().Technical_Fret == _pitches.Last().Technical_Fret){
-                _r = _etc(_r, pitch);
+                _r = _KeyName_ByFret(_r, pitch);
             }else if(_pitches.Count > 2 &&
                 (((_pitches.Last().Technical_Fret - _pitches.First().Technical_Fret == 1) && _pitches.First().Technical_Fret % 3 == 0)
                 || (_pitches.Last().Technical_Fret - _pitches.First().Technical_Fret == 2 && _pitches.First().Technical_Fret % 3 != 1))){
@@ -294,7 +294,7 @@ namespace Devices{
                 }
                 _r += (3 * (pitch.Technical_String - 1)) + (_t);
             }else{
-                _r = _etc(_r, pitch);
+                _r = _KeyName_ByFret(_r, pitch);
             }
             return _r;
         }
@@ -303,7 +303,7 @@ namespace Devices{
         /// The zone follows the fret mod 3, with residue 0 going to the third zone. For example,
         /// string 3 fret 5 gives 3*2 + 2 = K8, and fret 6 gives K9.
         /// </summary>
-        string _etc(string _r, BLL.PitchDescriptor _pitch) {
+        string _KeyName_ByFret(string _r, BLL.PitchDescriptor _pitch) {
             if(_pitch.Technical_Fret % 3 == 0){
                 _r += ((3 * (_pitch.Technical_String - 1)) + 3);
             }else{

@@ -202,7 +202,7 @@ namespace Devices
             string objName = string.Empty;
             // Notes outside strings 1 to 6, or without a named chord, map to the empty name, which
             // matches no key.
-            if (pitch.Technical_String < 1 || pitch.Technical_String > 6 || note.Chord == null || string.IsNullOrEmpty(note.Chord.Name))
+            if (pitch.Technical_String < 1 || pitch.Technical_String > stringsCount || note.Chord == null || string.IsNullOrEmpty(note.Chord.Name))
             {
                 return objName;
             }
@@ -225,7 +225,7 @@ namespace Devices
 
             // Assign index to chords 1,2,3 or 4 according to how often they are used
             int iMap = 0;
-            var allChordIndexMapped = new List<Pair<string, int>> { };
+            var allChordUseCounts = new List<Pair<string, int>> { };
             if (Device_Music_Descriptor != null)
             {
                 var allChords = Device_Music_Descriptor.Notes.Where(a1 => a1.Chord != null).Select(a1 => a1.Chord).ToList();
@@ -233,7 +233,7 @@ namespace Devices
                 // Chord names ordered by use count, descending, ties broken by name. Each name's
                 // count is later used both to pick its starting slot and to choose which chord to
                 // evict.
-                allChordIndexMapped = allChords.Select(a1 => a1.Name).Distinct().Select(a1 => new Pair<string, int>(a1, allChords.Where(b1 => b1.Name == a1).Count())).OrderByDescending(c1 => c1.Data2).ThenBy(c1 => c1.Data1).ToList();
+                allChordUseCounts = allChords.Select(a1 => a1.Name).Distinct().Select(a1 => new Pair<string, int>(a1, allChords.Where(b1 => b1.Name == a1).Count())).OrderByDescending(c1 => c1.Data2).ThenBy(c1 => c1.Data1).ToList();
 
                 int manualIndex_Prev = -1;
                 for (int iL = 0; iL < Device_Music_Descriptor.Notes.Count; iL++)
@@ -259,18 +259,18 @@ namespace Devices
                             // Candidates skip the chord mapped for the previous note so the slot
                             // just played is never freed, then sort by total use so the least used
                             // chord leaves first.
-                            var resultOrderByTimeLastUsed = allMapped.Join(allChordIndexMapped, a1 => a1.Data2, a2 => a2.Data1, (a1, a2) => new { a1, a2 }).Where(a => a.a1.Data1 != manualIndex_Prev).OrderBy(a => a.a2.Data2).Select(a => a.a1).ToList();
+                            var leastUsedFirst = allMapped.Join(allChordUseCounts, a1 => a1.Data2, a2 => a2.Data1, (a1, a2) => new { a1, a2 }).Where(a => a.a1.Data1 != manualIndex_Prev).OrderBy(a => a.a2.Data2).Select(a => a.a1).ToList();
                             // At least one candidate remains because at most one mapped chord
                             // holds manualIndex_Prev, so with four mapped chords First() never
                             // sees an empty list.
-                            allMapped.Remove(resultOrderByTimeLastUsed.First());
+                            allMapped.Remove(leastUsedFirst.First());
                         }
 
                         // Assign index for current chord
-                        var chordAlreadyMapped = allChordIndexMapped.Single(a1 => a1.Data1 == loopObj.Chord.Name);
+                        var chordUseCount = allChordUseCounts.Single(a1 => a1.Data1 == loopObj.Chord.Name);
                         // The starting slot comes from the chord's total use count, not its rank.
                         // A chord used 7 times starts at 7 % 4 + 1 = 4, one used 8 times at 1.
-                        iMap = chordAlreadyMapped.Data2;
+                        iMap = chordUseCount.Data2;
                         iMap = iMap % chordsCount + 1;
                         // Walks forward from the starting slot, wrapping 4 back to 1, until a slot
                         // no mapped chord holds. The loop ends because the eviction above leaves
@@ -403,7 +403,7 @@ namespace Devices
                     {
                         continue;
                     }
-                    if (feData_Pitch.Technical_String < 1 || feData_Pitch.Technical_String > 6)
+                    if (feData_Pitch.Technical_String < 1 || feData_Pitch.Technical_String > stringsCount)
                     {
                         continue;
                     }
@@ -490,7 +490,7 @@ namespace Devices
 
         protected override void Device_CorrectAnimation_Show(Vector3 hitPoint, Color color)
         {
-            GameObject o = Instantiate(Sol2D_Prefab) as GameObject;
+            GameObject o = Instantiate(Sol2D_Prefab);
             o.transform.parent = Convas_Game_TopLeft_Transform.parent;
             o.transform.position = hitPoint;
             Image img = o.GetComponent<Image>();
@@ -513,7 +513,7 @@ namespace Devices
                         if (loopObj.Pitches != null && loopObj.Pitches.Count > 1)
                         {
                             loopObj.Pitches.Clear();
-                            for (int i = 1; i <= 6; i++)
+                            for (int i = 1; i <= stringsCount; i++)
                             {
                                 loopObj.Pitches.Add(new PitchDescriptor() { Step = "AUTO", Technical_String = i });
                             }

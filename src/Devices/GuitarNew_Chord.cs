@@ -143,72 +143,72 @@ namespace Devices
             }
             // Pointers gone this frame get one more frame as -1 if they were pressed, so the
             // release still reaches PressState.
-            foreach (KeyValuePair<int, PointerData> queuesData_HistoryItem in (from a in pointersData_History where !posToCheck.Select(b => b.Id).Contains(a.Key) select a).ToList())
+            foreach (KeyValuePair<int, PointerData> pointersData_HistoryItem in (from a in pointersData_History where !posToCheck.Select(b => b.Id).Contains(a.Key) select a).ToList())
             {
-                if (queuesData_HistoryItem.Value.State == 1)
+                if (pointersData_HistoryItem.Value.State == 1)
                 {
-                    queuesData_HistoryItem.Value.State = -1;
+                    pointersData_HistoryItem.Value.State = -1;
                 }
                 else
                 {
-                    pointersData_History.Remove(queuesData_HistoryItem.Value.Id);
+                    pointersData_History.Remove(pointersData_HistoryItem.Value.Id);
                 }
             }
-            foreach (PointerData queuesData_NewItem in posToCheck)
+            foreach (PointerData pointersData_NewItem in posToCheck)
             {
-                PointerData queuesData_HistoryItem;
-                if (!pointersData_History.TryGetValue(queuesData_NewItem.Id, out queuesData_HistoryItem))
+                PointerData pointersData_HistoryItem;
+                if (!pointersData_History.TryGetValue(pointersData_NewItem.Id, out pointersData_HistoryItem))
                 {
                     // A new pointer is tracked only while it is still held; a touch first seen
                     // already ended or cancelled is ignored.
-                    if ((queuesData_NewItem.Id < 0 && Input.GetMouseButton(0)) || (queuesData_NewItem.Id >= 0 && queuesData_NewItem.Touch.phase != TouchPhase.Canceled && queuesData_NewItem.Touch.phase != TouchPhase.Ended))
+                    if ((pointersData_NewItem.Id < 0 && Input.GetMouseButton(0)) || (pointersData_NewItem.Id >= 0 && pointersData_NewItem.Touch.phase != TouchPhase.Canceled && pointersData_NewItem.Touch.phase != TouchPhase.Ended))
                     {
-                        queuesData_HistoryItem = queuesData_NewItem;
-                        pointersData_History.Add(queuesData_HistoryItem.Id, queuesData_HistoryItem);
+                        pointersData_HistoryItem = pointersData_NewItem;
+                        pointersData_History.Add(pointersData_HistoryItem.Id, pointersData_HistoryItem);
                         // The zone is X from UI_TopLeft to UI_BottomRight, at or below the top
                         // edge.
-                        if (queuesData_HistoryItem.Position.x >= insideX_S() && queuesData_HistoryItem.Position.x <= insideX_E() && queuesData_HistoryItem.Position.y <= insideY_E())
+                        if (pointersData_HistoryItem.Position.x >= insideX_S() && pointersData_HistoryItem.Position.x <= insideX_E() && pointersData_HistoryItem.Position.y <= insideY_E())
                         {
-                            queuesData_HistoryItem.State = 1;
+                            pointersData_HistoryItem.State = 1;
                         }
                     }
                 }
                 else
                 {
-                    if ((queuesData_NewItem.Id < 0 && Input.GetMouseButton(0)) || (queuesData_NewItem.Id >= 0 && queuesData_NewItem.Touch.phase != TouchPhase.Canceled && queuesData_NewItem.Touch.phase != TouchPhase.Ended))
+                    if ((pointersData_NewItem.Id < 0 && Input.GetMouseButton(0)) || (pointersData_NewItem.Id >= 0 && pointersData_NewItem.Touch.phase != TouchPhase.Canceled && pointersData_NewItem.Touch.phase != TouchPhase.Ended))
                     {
-                        if (queuesData_NewItem.Position.x >= insideX_S() && queuesData_NewItem.Position.x <= insideX_E() && queuesData_NewItem.Position.y <= insideY_E())
+                        if (pointersData_NewItem.Position.x >= insideX_S() && pointersData_NewItem.Position.x <= insideX_E() && pointersData_NewItem.Position.y <= insideY_E())
                         {
-                            queuesData_HistoryItem.State = 1;
+                            pointersData_HistoryItem.State = 1;
                         }
-                        else if (queuesData_HistoryItem.Position.x > insideX_E() && queuesData_NewItem.Position.x < insideX_S() && queuesData_NewItem.Position.y <= insideY_E())
+                        else if (pointersData_HistoryItem.Position.x > insideX_E() && pointersData_NewItem.Position.x < insideX_S() && pointersData_NewItem.Position.y <= insideY_E())
                         {
-                            queuesData_HistoryItem.State = 1;
+                            pointersData_HistoryItem.State = 1;
                         }
-                        else if (queuesData_HistoryItem.Position.x < insideX_S() && queuesData_NewItem.Position.x > insideX_E() && queuesData_NewItem.Position.y <= insideY_E())
+                        else if (pointersData_HistoryItem.Position.x < insideX_S() && pointersData_NewItem.Position.x > insideX_E() && pointersData_NewItem.Position.y <= insideY_E())
                         {
-                            queuesData_HistoryItem.State = 1;
+                            pointersData_HistoryItem.State = 1;
                         }
-                        else if (queuesData_HistoryItem.State == 1)
+                        else if (pointersData_HistoryItem.State == 1)
                         {
-                            queuesData_HistoryItem.State = -1;
+                            pointersData_HistoryItem.State = -1;
                         }
                         else
                         {
-                            queuesData_HistoryItem.State = 0;
+                            pointersData_HistoryItem.State = 0;
                         }
                         // The old position has to stay until the crossing checks above have run.
-                        queuesData_HistoryItem.Position = queuesData_NewItem.Position;
+                        pointersData_HistoryItem.Position = pointersData_NewItem.Position;
                     }
                     else
                     {
-                        if (queuesData_HistoryItem.State == 1)
+                        if (pointersData_HistoryItem.State == 1)
                         {
-                            queuesData_HistoryItem.State = -1;
+                            pointersData_HistoryItem.State = -1;
                         }
                         else
                         {
-                            pointersData_History.Remove(queuesData_HistoryItem.Id);
+                            pointersData_History.Remove(pointersData_HistoryItem.Id);
                         }
                     }
                 }

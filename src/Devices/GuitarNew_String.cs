@@ -62,72 +62,72 @@ namespace Devices
             }
             // A pressed pointer that disappears is kept one frame as -1 so the release can be
             // reported.
-            foreach (KeyValuePair<int, PointerData> queuesData_HistoryItem in (from a in pointersData_History where !posToCheck.Select(b => b.Id).Contains(a.Key) select a).ToList())
+            foreach (KeyValuePair<int, PointerData> pointersData_HistoryItem in (from a in pointersData_History where !posToCheck.Select(b => b.Id).Contains(a.Key) select a).ToList())
             {
-                if (queuesData_HistoryItem.Value.State == 1)
+                if (pointersData_HistoryItem.Value.State == 1)
                 {
-                    queuesData_HistoryItem.Value.State = -1;
+                    pointersData_HistoryItem.Value.State = -1;
                 }
                 else
                 {
-                    pointersData_History.Remove(queuesData_HistoryItem.Value.Id);
+                    pointersData_History.Remove(pointersData_HistoryItem.Value.Id);
                 }
             }
-            foreach (PointerData queuesData_NewItem in posToCheck)
+            foreach (PointerData pointersData_NewItem in posToCheck)
             {
-                PointerData queuesData_HistoryItem;
-                if (!pointersData_History.TryGetValue(queuesData_NewItem.Id, out queuesData_HistoryItem))
+                PointerData pointersData_HistoryItem;
+                if (!pointersData_History.TryGetValue(pointersData_NewItem.Id, out pointersData_HistoryItem))
                 {
                     // Mouse input gives a negative id and counts only while the left button is
                     // held; touches count until they end or are cancelled.
-                    if ((queuesData_NewItem.Id < 0 && Input.GetMouseButton(0)) || (queuesData_NewItem.Id >= 0 && queuesData_NewItem.Touch.phase != TouchPhase.Canceled && queuesData_NewItem.Touch.phase != TouchPhase.Ended))
+                    if ((pointersData_NewItem.Id < 0 && Input.GetMouseButton(0)) || (pointersData_NewItem.Id >= 0 && pointersData_NewItem.Touch.phase != TouchPhase.Canceled && pointersData_NewItem.Touch.phase != TouchPhase.Ended))
                     {
-                        queuesData_HistoryItem = queuesData_NewItem;
-                        pointersData_History.Add(queuesData_HistoryItem.Id, queuesData_HistoryItem);
+                        pointersData_HistoryItem = pointersData_NewItem;
+                        pointersData_History.Add(pointersData_HistoryItem.Id, pointersData_HistoryItem);
                         // Band example: for a string at y = 300 the band is 260 to 340.
-                        if (queuesData_HistoryItem.Position.y >= insideY_S && queuesData_HistoryItem.Position.y <= insideY_E && queuesData_HistoryItem.Position.x >= insideX_S())
+                        if (pointersData_HistoryItem.Position.y >= insideY_S && pointersData_HistoryItem.Position.y <= insideY_E && pointersData_HistoryItem.Position.x >= insideX_S())
                         {
-                            queuesData_HistoryItem.State = 1;
+                            pointersData_HistoryItem.State = 1;
                         }
                     }
                 }
                 else
                 {
-                    if ((queuesData_NewItem.Id < 0 && Input.GetMouseButton(0)) || (queuesData_NewItem.Id >= 0 && queuesData_NewItem.Touch.phase != TouchPhase.Canceled && queuesData_NewItem.Touch.phase != TouchPhase.Ended))
+                    if ((pointersData_NewItem.Id < 0 && Input.GetMouseButton(0)) || (pointersData_NewItem.Id >= 0 && pointersData_NewItem.Touch.phase != TouchPhase.Canceled && pointersData_NewItem.Touch.phase != TouchPhase.Ended))
                     {
-                        if (queuesData_NewItem.Position.y >= insideY_S && queuesData_NewItem.Position.y <= insideY_E && queuesData_NewItem.Position.x >= insideX_S())
+                        if (pointersData_NewItem.Position.y >= insideY_S && pointersData_NewItem.Position.y <= insideY_E && pointersData_NewItem.Position.x >= insideX_S())
                         {
-                            queuesData_HistoryItem.State = 1;
+                            pointersData_HistoryItem.State = 1;
                         }
-                        else if (queuesData_HistoryItem.Position.y > insideY_E && queuesData_NewItem.Position.y < insideY_S && queuesData_NewItem.Position.x >= insideX_S())
+                        else if (pointersData_HistoryItem.Position.y > insideY_E && pointersData_NewItem.Position.y < insideY_S && pointersData_NewItem.Position.x >= insideX_S())
                         {
-                            queuesData_HistoryItem.State = 1;
+                            pointersData_HistoryItem.State = 1;
                         }
-                        else if (queuesData_HistoryItem.Position.y < insideY_S && queuesData_NewItem.Position.y > insideY_E && queuesData_NewItem.Position.x >= insideX_S())
+                        else if (pointersData_HistoryItem.Position.y < insideY_S && pointersData_NewItem.Position.y > insideY_E && pointersData_NewItem.Position.x >= insideX_S())
                         {
-                            queuesData_HistoryItem.State = 1;
+                            pointersData_HistoryItem.State = 1;
                         }
-                        else if (queuesData_HistoryItem.State == 1)
+                        else if (pointersData_HistoryItem.State == 1)
                         {
-                            queuesData_HistoryItem.State = -1;
+                            pointersData_HistoryItem.State = -1;
                         }
                         else
                         {
-                            queuesData_HistoryItem.State = 0;
+                            pointersData_HistoryItem.State = 0;
                         }
                         // The position is updated only after the crossing checks, because they
                         // compare the previous frame with this one.
-                        queuesData_HistoryItem.Position = queuesData_NewItem.Position;
+                        pointersData_HistoryItem.Position = pointersData_NewItem.Position;
                     }
                     else
                     {
-                        if (queuesData_HistoryItem.State == 1)
+                        if (pointersData_HistoryItem.State == 1)
                         {
-                            queuesData_HistoryItem.State = -1;
+                            pointersData_HistoryItem.State = -1;
                         }
                         else
                         {
-                            pointersData_History.Remove(queuesData_HistoryItem.Id);
+                            pointersData_History.Remove(pointersData_HistoryItem.Id);
                         }
                     }
                 }

@@ -305,11 +305,11 @@ namespace Devices
                         // New bars start faint at alpha 50/255 and become opaque once they reach
                         // the key.
                         t.IsFullRender = false;
-                        foreach (var mat in t.UnityObject_Renderers)
+                        foreach (var lineRenderer in t.UnityObject_Renderers)
                         {
-                            Color c = mat.material.color;
+                            Color c = lineRenderer.material.color;
                             c.a = _GuideLines_Alpha_Pre;
-                            mat.material.color = c;
+                            lineRenderer.material.color = c;
                         }
                     }
                     t.Data = feData;
@@ -339,11 +339,11 @@ namespace Devices
                             if (t.IsFullRender == false)
                             {
                                 t.IsFullRender = true;
-                                foreach (var mat in t.UnityObject_Renderers)
+                                foreach (var lineRenderer in t.UnityObject_Renderers)
                                 {
-                                    Color c = mat.material.color;
+                                    Color c = lineRenderer.material.color;
                                     c.a = _GuideLines_Alpha_On;
-                                    mat.material.color = c;
+                                    lineRenderer.material.color = c;
                                 }
                             }
                         }
