@@ -47,13 +47,13 @@ namespace BLL
         private static Data_Game Data_Game { get; set; }
         public static void Data_Game_Actions(Func<Data_Game, bool> actions)
         {
-            bool i = false;
+            bool isChanged = false;
             lock (Data_Game_Lock)
             {
                 if (Data_Game.Feedback_Exceptions == null) Data_Game.Feedback_Exceptions = new List<Feedback_Exception>();
-                if (actions != null) i = actions(Data_Game);
+                if (actions != null) isChanged = actions(Data_Game);
             }
-            if (i) Data_Game_Save();
+            if (isChanged) Data_Game_Save();
         }
         public static RegisterOrUpdate_Arg LoggedIn_User { get; set; }
 
@@ -66,12 +66,12 @@ namespace BLL
         private static List<DataItem_Bundle> _Bundles { get; set; }
         public static void Bundles_Actions(Func<List<DataItem_Bundle>, bool> actions)
         {
-            bool i = false;
+            bool isChanged = false;
             lock (_Bundles_Lock)
             {
-                if (actions != null) i = actions(_Bundles);
+                if (actions != null) isChanged = actions(_Bundles);
             }
-            if (i) _Bundles_Save();
+            if (isChanged) _Bundles_Save();
         }
 
         public static bool Bundles_IsRefreshing { get { return _Bundles_IsRefreshing; } }
@@ -93,14 +93,14 @@ namespace BLL
             if (IsInitialized) return;
             PathManager.Initialize();
             
-            bool i;
+            bool isChanged;
 
             // Check for Bundles Version, file exists
             int bundlesVersion = PlayerPrefs.GetInt(PlayerPrefs_Keys.BundlesVersion.ToString(), 0);
-            i = false;
+            isChanged = false;
             lock (_Bundles_Lock)
             {
-                if (bundlesVersion != 8 || !PathManager.File_Exists(PathManagerFiles.Bundles))
+                if (bundlesVersion != PathManager.BundlesVersion || !PathManager.File_Exists(PathManagerFiles.Bundles))
                 {
                     _Bundles = null;
                 }
@@ -123,14 +123,14 @@ namespace BLL
                 {
                     _Bundles = YourBand.Shared.Constants.Json_DeserializeObject<List<DataItem_Bundle>>(Resources.Load<TextAsset>("Bundle/Bundles").text);
                 
-                    i = true;
+                    isChanged = true;
                 }
             }
-            if (i) _Bundles_Save();
+            if (isChanged) _Bundles_Save();
 
             // Leaderboard_Local
 
-            i = false;
+            isChanged = false;
             if (!PathManager.File_Exists(PathManagerFiles.Leaderboard_Local))
             {
                 Leaderboard_Local = null;
@@ -153,15 +153,15 @@ namespace BLL
             {
                 Leaderboard_Local = new List<Service_Data_LeaderboardItem>();
 
-                i = true;
+                isChanged = true;
             }
-            if (i) Leaderboard_Local_Save();
+            if (isChanged) Leaderboard_Local_Save();
 
             
 
             // Data Game Actions
             
-            i = false;
+            isChanged = false;
             lock (Data_Game_Lock)
             {
                 #region DEC_29_2015
@@ -190,10 +190,10 @@ namespace BLL
                 {
                     Data_Game = new Data_Game();
                     Data_Game.Leaderboard_Online_ToSend = new List<Service_API_Leaderboard_Save_Arg>();
-                    i = true;
+                    isChanged = true;
                 }
             }
-            if (i) Data_Game_Save();
+            if (isChanged) Data_Game_Save();
             
             
             // StoreManager Initialize
@@ -347,30 +347,30 @@ namespace BLL
             }
 
             // BestRecord_FromServer_AzureRequestReturn
-            var e = _Bundles_UpdateBestRecords_FromServer_AzureRequestReturn;
-            if (e != null && e.IsCompleted)
+            var bestRecordsRequest = _Bundles_UpdateBestRecords_FromServer_AzureRequestReturn;
+            if (bestRecordsRequest != null && bestRecordsRequest.IsCompleted)
             {
-                LogManager.Log(string.Format("Best Records Update Result: {0}", e.IsSuccess));
-                if (e.IsSuccess && e.Result != null)
+                LogManager.Log(string.Format("Best Records Update Result: {0}", bestRecordsRequest.IsSuccess));
+                if (bestRecordsRequest.IsSuccess && bestRecordsRequest.Result != null)
                 {
-                    if (e.Result.BestRecords != null) LogManager.Log(e.Result.BestRecords.Select(a1 => string.Format("{0}, {1}, {2}", a1.BundleId, a1.Value, a1.RankN)).ToSeperated("\n"));
-                    Bundles_UpdateBestRecords(e.Result.BestRecords);
+                    if (bestRecordsRequest.Result.BestRecords != null) LogManager.Log(bestRecordsRequest.Result.BestRecords.Select(a1 => string.Format("{0}, {1}, {2}", a1.BundleId, a1.Value, a1.RankN)).ToSeperated("\n"));
+                    Bundles_UpdateBestRecords(bestRecordsRequest.Result.BestRecords);
                 }
                 _Bundles_UpdateBestRecords_FromServer_AzureRequestReturn = null;
             }
             // Notification Register
-            var g = _Notification_Register_ARR;
-            if (g != null)
+            var registerRequest = _Notification_Register_ARR;
+            if (registerRequest != null)
             {
-                if (g.IsCompleted)
+                if (registerRequest.IsCompleted)
                 {
-                    LogManager.Log(string.Format("Notif_Register status: {0}", g.IsSuccess));
-                    if (g.IsSuccess)
+                    LogManager.Log(string.Format("Notif_Register status: {0}", registerRequest.IsSuccess));
+                    if (registerRequest.IsSuccess)
                     {
-                        if (g.Result != null)
+                        if (registerRequest.Result != null)
                         {
-                            LogManager.Log(string.Format("Notif_Register RegId: {0}", g.Result.RegistrationId));
-                            PlayerPrefs.SetString(PlayerPrefs_Keys.Notification_RegistrationId.ToString(), g.Result.RegistrationId);
+                            LogManager.Log(string.Format("Notif_Register RegId: {0}", registerRequest.Result.RegistrationId));
+                            PlayerPrefs.SetString(PlayerPrefs_Keys.Notification_RegistrationId.ToString(), registerRequest.Result.RegistrationId);
                             PlayerPrefs.Save();
                         }
 
@@ -442,7 +442,7 @@ namespace BLL
                         {
                             streamWriter.Write(YourBand.Shared.Constants.Json_SerializeObject(_Bundles, true));
                         }
-                        PlayerPrefs.SetInt(PlayerPrefs_Keys.BundlesVersion.ToString(), 8);
+                        PlayerPrefs.SetInt(PlayerPrefs_Keys.BundlesVersion.ToString(), PathManager.BundlesVersion);
                         PlayerPrefs.Save();
                     }
                     catch (Exception)
@@ -482,17 +482,17 @@ namespace BLL
             {
                 Bundles_Actions((data) =>
                 {
-                    bool i = false;
+                    bool isChanged = false;
                     foreach (var feDataItemBundle in data)
                     {
                         var feBestRecord = bestRecords.FirstOrDefault(a1 => a1.BundleId == feDataItemBundle.Id);
                         if (feBestRecord != null)
                         {
                             feDataItemBundle.BestRecord = feBestRecord;
-                            i = true;
+                            isChanged = true;
                         }
                     }
-                    return i;
+                    return isChanged;
                 });
                 
             }
@@ -520,8 +520,8 @@ namespace BLL
                     LogManager.Log("BLL.DataManager -> Bundles_UpdateFromServer: Called Download_Completed");
                     if (e1.IsSuccess)
                     {
-                        MemoryStream msImageContent = e1.DownloadedData as MemoryStream;
-                        StreamReader sr = new StreamReader(msImageContent);
+                        MemoryStream msBundlesContent = e1.DownloadedData as MemoryStream;
+                        StreamReader sr = new StreamReader(msBundlesContent);
                         List<DataItem_Bundle> bundles_New = YourBand.Shared.Constants.Json_DeserializeObject<List<DataItem_Bundle>>(sr.ReadToEnd());
                         Bundles_Actions((data) =>
                         {
@@ -539,7 +539,7 @@ namespace BLL
                             return true;
                         });
                         _Bundles_UpdateBestRecords_FromServer();
-                        msImageContent.Dispose();
+                        msBundlesContent.Dispose();
                         isStoreManagerNeedRefresh = true;
 
                         Update_Actions_Add(() =>
@@ -563,13 +563,13 @@ namespace BLL
                                     bundles_Thumbs_Completed++;
                                     if (e2.IsSuccess)
                                     {
-                                        MemoryStream unityBundle = e2.DownloadedData as MemoryStream;
+                                        MemoryStream msThumbContent = e2.DownloadedData as MemoryStream;
                                         using (BinaryWriter b = new BinaryWriter(PathManager.File_Bundle_GetStream(feBundle, (int)PathManagerUrls.Bundles_Thumb, false)))
                                         {
-                                            byte[] bytes = unityBundle.ToArray();
+                                            byte[] bytes = msThumbContent.ToArray();
                                             b.Write(bytes, 0, bytes.Length);
                                         }
-                                        unityBundle.Dispose();
+                                        msThumbContent.Dispose();
                                         LogManager.Log("BLL.DataManager -> Bundles_UpdateFromServer: Thumb Success: " + feBundle.Id);
                                     }
                                     else
@@ -638,9 +638,9 @@ namespace BLL
         private static void _Notification_Register()
         {
             string uniqueId = Shared.Constants.DeviceUniqueId_Get();
-            string saved_HandleId = PlayerPrefs.GetString(PlayerPrefs_Keys.Notification_RegistrationId.ToString());
+            string saved_RegistrationId = PlayerPrefs.GetString(PlayerPrefs_Keys.Notification_RegistrationId.ToString());
             
-            var LI = DataManager.LoggedIn_User;
+            var loggedInUser = DataManager.LoggedIn_User;
             _Notification_Register_ARR = Menu.Main.Instance.ServiceClient.InvokeApi<Notification_Register_Return, Notification_Register_Arg>("Notification_Register", 
                 new Notification_Register_Arg()
                 {
@@ -648,8 +648,8 @@ namespace BLL
                     DeviceId = uniqueId,
                     Handle = Constants.Notification_HandleId,
                     GCM_InstanceID = Constants.GCM_InstanceId,
-                    SavedRegistrationId = saved_HandleId,
-                    UserId = ((LI == null) ? string.Empty : LI.id)
+                    SavedRegistrationId = saved_RegistrationId,
+                    UserId = ((loggedInUser == null) ? string.Empty : loggedInUser.id)
                 });
         }
 

@@ -20,8 +20,6 @@ namespace BLL
 
 		public void Exceptions_Add(Exception ex1)
 		{
-			const bool AlwaysThrowException = true;
-
 			// Duplicates are detected by the full exception text, so the same exception logged
 			// twice is stored once and keeps its first insert date.
 			DataManager.Data_Game_Actions(data =>
@@ -45,7 +43,7 @@ namespace BLL
 			// isDebug stays null until Update has run once, so before that nothing is rethrown;
 			// after that the exception is rethrown only in debug builds, and only after it has
 			// been stored.
-			if (isDebug == AlwaysThrowException)
+			if (isDebug == true)
 			{
 				throw ex1;
 			}
@@ -72,13 +70,11 @@ namespace BLL
 		/// </summary>
 		public void Update()
 		{
-			const bool LogsEnabledNow = true;
-
 			if (!isDebug.HasValue)
 			{
 				isDebug = Debug.isDebugBuild;
 			}
-			if (isDebug != LogsEnabledNow)
+			if (isDebug != true)
 			{
 				return;
 			}
@@ -93,9 +89,7 @@ namespace BLL
 		}
 		public void OnGUI()
 		{
-			const bool LogsEnabledNow = true;
-
-			if (isDebug != LogsEnabledNow)
+			if (isDebug != true)
 			{
 				return;
 			}
@@ -150,9 +144,7 @@ namespace BLL
 		/// </summary>
 		public static void Log(object message, bool isDisplayRuntime = false)
 		{
-			const bool LogsEnabledNow = true;
-
-			if (isDebug != LogsEnabledNow)
+			if (isDebug != true)
 			{
 				return;
 			}

@@ -79,14 +79,14 @@ namespace BLL
 		/// </summary>
 		public bool IsEmptyPitch(PitchDescriptor pitch)
 		{
-			const float NoteLength = 0.1f;
+			const float MinNoteLength = 0.1f;
 			bool isEmpty = false;
-			var step = pitch._DeviceObject_Name;
-			if (string.IsNullOrEmpty(step))
+			var deviceObjectName = pitch._DeviceObject_Name;
+			if (string.IsNullOrEmpty(deviceObjectName))
 			{
 				isEmpty = true;
 			}
-			else if (Manual_Time_Length < NoteLength)
+			else if (Manual_Time_Length < MinNoteLength)
 			{
 				isEmpty = true;
 			}

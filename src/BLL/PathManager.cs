@@ -53,7 +53,7 @@ namespace BLL
 		#endregion .
 		#region ...
 		const int BundlePathType_Android = 1;
-		const int BundlePathType_Windows = 2;
+		const int BundlePathType_Thumb = 2;
 
 		/// <summary>
 		/// Extension depends on the path type: 1 gives unity3d, 2 gives jpg, any other value gives
@@ -67,7 +67,7 @@ namespace BLL
 				case BundlePathType_Android:
 					str = "unity3d";
 					break;
-				case BundlePathType_Windows:
+				case BundlePathType_Thumb:
 					str = "jpg";
 					break;
 				default:
@@ -88,7 +88,7 @@ namespace BLL
 				case BundlePathType_Android:
 					str = "unity3d";
 					break;
-				case BundlePathType_Windows:
+				case BundlePathType_Thumb:
 					str = "jpg";
 					break;
 				default:
@@ -127,10 +127,8 @@ namespace BLL
 		}
 		public static bool File_Exists(string pathDir, string pathFile)
 		{
-			bool exists = false;
 			var directoryPath = Path_GetFullPath(pathDir, true);
-			exists = System.IO.File.Exists(Path.Combine(directoryPath, pathFile));
-			return exists;
+			return System.IO.File.Exists(Path.Combine(directoryPath, pathFile));
 		}
 
 

@@ -21,12 +21,12 @@ namespace Linq2Rest.Provider.Writers
             // gives substring(Name, 2), and Name.Substring(2, 3) gives substring(Name, 2, 3).
             if( expression.Arguments.Count == 1 )
             {
-                Expression lengthExpression = expression.Arguments[0];
+                Expression startIndexExpression = expression.Arguments[0];
 
                 return String.Format(
                     "substring({0}, {1})",
                     expressionWriter( instanceExpression ),
-                    expressionWriter( lengthExpression ) );
+                    expressionWriter( startIndexExpression ) );
             }
             else
             {
